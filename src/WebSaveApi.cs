@@ -1,0 +1,331 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using SimpleJSON;
+using UnityEngine;
+
+public class WebSaveApi
+{
+		public string lastError;
+		private string Salt = "SALT_PLACEHOLDER";
+
+		public WebSaveApi ()
+		{
+	
+		}
+
+		public void ImportSaveData (string facebookId, string playId, Action<SaveDataManager.OperationResult, SaveData> callback)
+		{
+				GameController._instance.StartCoroutine (QuerySaveData (facebookId, playId, callback));
+		}
+
+		IEnumerator QuerySaveData (string facebookId, string playId, Action<SaveDataManager.OperationResult, SaveData> callback)
+		{
+				string hashInput = "GET";
+
+				if (facebookId != null)
+					hashInput += facebookId;
+
+				if (playId != null)
+					hashInput += playId;
+
+				hashInput += Salt;
+
+				byte[] data;
+				using (MemoryStream str = new MemoryStream ()) {
+						using (StreamWriter wrt = new StreamWriter (str, Encoding.UTF8)) {
+								wrt.Write (hashInput);
+						}
+
+						data = str.ToArray ();
+				}
+
+
+				byte[] hash;
+				using (SHA1 hasher = SHA1.Create ()) {
+						hasher.Initialize ();
+						hasher.TransformFinalBlock (data, 3, data.Length - 3);
+						hash = hasher.Hash;
+				}
+
+				string hashString = string.Concat (hash.Select (b => b.ToString ("X2")).ToArray ());
+
+				// Setup request data
+				WWW w = new WWW (string.Format ("https://save-api.example/WebApi/webapi.php?fbId={0}&playId={1}&checksum={2}",
+					           WWW.EscapeURL (facebookId), WWW.EscapeURL (playId), WWW.EscapeURL (hashString)));
+		
+				yield return w;
+		
+				// Check for errors
+				if (!string.IsNullOrEmpty (w.error)) {
+						Debug.LogWarningFormat ("Error retrieving data: {0}", w.error);
+						lastError = w.error;
+						callback (SaveDataManager.OperationResult.Failed, null);
+						yield break;
+				}
+		
+				// Parse JSON
+				string result = w.text;
+				JSONNode jsonObject = JSON.Parse (result);
+
+				int status = jsonObject ["status"].AsInt;
+
+				if (status < 0) {
+						Debug.LogWarningFormat ("Error reading data: {0}", jsonObject ["errorMessage"].Value);
+						lastError = jsonObject ["errorMessage"].Value;
+						callback (SaveDataManager.OperationResult.Failed, null);
+						yield break;
+				}
+
+				var details = jsonObject ["details"].AsObject;
+				var save = new SaveData ();
+
+				JSONNode temp = null;
+				if (details.TryGetValue ("fbId", out temp) && temp.Value != "null")
+						save.facebookId = temp.Value;
+
+				temp = null;
+				if (details.TryGetValue ("playId", out temp) && temp.Value != "null")
+						save.googlePlayId = temp.Value;
+
+				temp = null;
+				if (details.TryGetValue ("lastPlayedLevel", out temp) && temp.Value != "null")
+						save.lastPlayedLevel = temp.Value;
+
+				temp = null;
+				if (details.TryGetValue ("extraTimeLimit", out temp) && temp.Value != "null") {
+						long extraTime;
+
+						if (!long.TryParse (temp.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out extraTime))
+								extraTime = 0;
+
+						save.extraTimeLimit = DateTime.FromBinary (extraTime);
+				}
+
+				temp = null;
+				if (details.TryGetValue ("playTime", out temp) && temp.Value != "null")
+						save.playTime = double.Parse (temp.Value, CultureInfo.InvariantCulture);
+
+				temp = null;
+				if (details.TryGetValue ("levels", out temp) && temp.Value != "null") {
+						var levels = temp.AsArray;
+
+						foreach (var level in levels) {
+								var levelObject = level.AsObject;
+								var levelInfo = new SaveData.LevelData ();
+
+								if (levelObject.TryGetValue ("levelId", out temp) && temp.Value != "null")
+										levelInfo.levelName = temp.Value;
+								
+								if (levelObject.TryGetValue ("hasGoldStar", out temp) && temp.Value != "null")
+										levelInfo.hasGoldStar = temp.AsBool;
+
+								if (levelObject.TryGetValue ("score", out temp) && temp.Value != "null")
+										levelInfo.bestScore = temp.AsInt;
+
+								if (levelObject.TryGetValue ("stars", out temp) && temp.Value != "null")
+										levelInfo.stars = temp.AsInt;
+
+								if (levelObject.TryGetValue ("starsGold", out temp) && temp.Value != "null")
+										levelInfo.starsGold = temp.AsInt;
+
+								if (levelObject.TryGetValue ("changeCount", out temp) && temp.Value != "null")
+										levelInfo.changeCount = levelInfo.changeCountWeb = temp.AsInt;
+
+								save.Levels.Add (levelInfo);
+						}
+				}
+
+				temp = null;
+				if (details.TryGetValue ("stats", out temp) && temp.Value != "null") {
+						var stats = temp.AsArray;
+
+						foreach (var statistic in stats) {
+								var statObject = statistic.AsObject;
+								var statInfo = new SaveData.Statistic ();
+
+								if (statObject.TryGetValue ("name", out temp) && temp.Value != "null")
+										statInfo.name = temp.Value;
+
+								if (statObject.TryGetValue ("count", out temp) && temp.Value != "null")
+										statInfo.count = statInfo.countWeb = temp.AsInt;
+
+								save.Statistics.Add (statInfo);
+						}
+				}
+
+				temp = null;
+				if (details.TryGetValue ("achievements", out temp) && temp.Value != "null") {
+						var achieves = temp.AsArray;
+
+						foreach (var achievement in achieves) {
+								var achvObject = achievement.AsObject;
+								var achvInfo = new SaveData.Achievement ();
+
+								achvInfo.name = achvObject ["name"].Value;
+								achvInfo.unlockDate = DateTime.FromBinary (long.Parse (achvObject ["unlocked"].Value));
+								achvInfo.seenInWeb = true;
+
+								save.Achievements.Add (achvInfo);
+						}
+				}
+
+				callback.Invoke (SaveDataManager.OperationResult.Succeeded, save);
+		}
+
+		public void UpdateSaveData (string fbId, string gpId, SaveData saveData, Action<SaveDataManager.OperationResult> callback)
+		{
+				GameController._instance.StartCoroutine (this.UploadSaveData (fbId, gpId, saveData, callback));
+		}
+
+	
+		IEnumerator UploadSaveData (string fbId, string gpId, SaveData saveData, Action<SaveDataManager.OperationResult> callback)
+		{
+				var jsonObject = new JSONClass ();
+
+				if (!string.IsNullOrEmpty(fbId))
+						jsonObject.Add ("fbId", fbId);
+
+				if (!string.IsNullOrEmpty(gpId))
+						jsonObject.Add ("playId", gpId);
+
+				if (!string.IsNullOrEmpty (saveData.lastPlayedLevel))
+						jsonObject.Add ("lastPlayedLevel", saveData.lastPlayedLevel);
+
+				if (saveData.extraTimeLimit >= DateTime.UtcNow)
+						jsonObject.Add ("extraTimeLimit", saveData.extraTimeLimit.ToBinary().ToString(CultureInfo.InvariantCulture));
+
+				jsonObject.Add ("playTime", saveData.playTime.ToString ("#0.0000"));
+
+				JSONArray levelsArray = new JSONArray ();
+				foreach (var level in saveData.Levels) {
+						if (level.changeCount <= level.changeCountWeb)
+								continue;
+
+						JSONClass levelObject = new JSONClass ();
+						levelObject.Add ("levelId", level.levelName);
+						levelObject.Add ("hasGoldStar", level.hasGoldStar ? "true" : "false");
+						levelObject.Add ("score", level.bestScore.ToString ());
+						levelObject.Add ("stars", level.stars.ToString ());
+						levelObject.Add ("starsGold", level.starsGold.ToString ());
+						levelObject.Add ("changeCount", level.changeCount.ToString ());
+
+						levelsArray.Add (levelObject);
+				}
+
+				jsonObject.Add ("levels", levelsArray);
+
+				JSONArray statsArray = new JSONArray ();
+				foreach (var stat in saveData.Statistics) {
+						if (stat.count <= stat.countWeb)
+								continue;
+
+						JSONClass statObject = new JSONClass ();
+						statObject.Add ("name", stat.name);
+						statObject.Add ("count", stat.count.ToString ());
+
+						statsArray.Add (statObject);
+				}
+
+				jsonObject.Add ("stats", statsArray);
+
+				JSONArray achvsArray = new JSONArray ();
+				foreach (var achv in saveData.Achievements) {
+						if (achv.seenInWeb)
+								continue;
+
+						JSONClass achvObject = new JSONClass ();
+						achvObject.Add ("name", achv.name);
+						achvObject.Add ("unlocked", achv.unlockDate.ToBinary().ToString());
+
+						achvsArray.Add (achvObject);
+				}
+
+				jsonObject.Add ("achievements", achvsArray);
+
+				string jsonText = jsonObject.ToString ();
+
+				byte[] hashInput;
+				using (MemoryStream str = new MemoryStream ()) {
+						using (StreamWriter wrt = new StreamWriter (str, Encoding.UTF8)) {
+								wrt.Write ("POST");
+
+								if (fbId != null)
+										wrt.Write (fbId);
+
+								if (gpId != null)
+										wrt.Write (gpId);
+
+								wrt.Write (jsonText);
+								wrt.Write (Salt);
+						}
+
+						hashInput = str.ToArray ();
+				}
+
+				byte[] hash;
+				using (SHA1 hasher = SHA1.Create()) {
+						hasher.Initialize ();
+						hasher.TransformFinalBlock (hashInput, 3, hashInput.Length - 3);
+						hash = hasher.Hash;
+				}
+				
+				string hashString = string.Concat (hash.Select (b => b.ToString ("X2")).ToArray ());
+
+				// Setup request data
+				WWWForm formData = new WWWForm ();
+				if (fbId != null)
+						formData.AddField ("fbId", fbId);
+				if (gpId != null)
+						formData.AddField ("playId", gpId);
+				formData.AddField ("checksum", hashString);
+				formData.AddBinaryData ("content", Encoding.UTF8.GetBytes (jsonText), null, "application/json");
+		
+				// Send the API request
+				WWW w = new WWW ("https://save-api.example/WebApi/webapi.php", formData);
+		
+				yield return w;
+		
+				// Check for errors
+				if (!string.IsNullOrEmpty (w.error)) {
+						lastError = w.error;
+						callback (SaveDataManager.OperationResult.Failed);
+						yield break;
+				}
+
+				string result = w.text;
+
+				// Parse JSON
+				JSONNode jsonObject2 = JSON.Parse (result);
+		
+				int status = jsonObject2 ["status"].AsInt;
+		
+				if (status < 0) {
+						Debug.LogWarningFormat ("Error saving data: {0}", jsonObject2 ["errorMessage"].Value);
+						lastError = jsonObject2 ["errorMessage"].Value;
+						callback (SaveDataManager.OperationResult.Failed);
+						yield break;
+				}
+		
+				// Update web counts
+				foreach (var level in saveData.Levels) {
+						level.changeCountWeb = level.changeCount;
+				}
+		
+				foreach (var stat in saveData.Statistics) {
+						stat.countWeb = stat.count;
+				}
+		
+				foreach (var achv in saveData.Achievements) {
+						achv.seenInWeb = true;
+				}
+
+				lastError = null;
+				callback (SaveDataManager.OperationResult.Succeeded);
+		}
+}
