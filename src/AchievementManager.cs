@@ -45,12 +45,14 @@ public class AchievementManager
 
     /// <summary>
     /// Returns a new instance on each call, so the choice follows the sign-in state at the time of
-    /// the call. Any state other than Online gives the local-only manager.
+    /// the call. Play Games online comes first, then Facebook online; otherwise local-only.
     /// </summary>
     public static AchievementManager GetManager()
     {
         if (GameController.GlobalData.playGamesState == GameController.SocialApiState.Online)
             return new PlayAchievements();
+        if (GameController.GlobalData.facebookState == GameController.SocialApiState.Online)
+            return new FacebookAchievements();
         return new AchievementManager();
     }
 

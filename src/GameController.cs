@@ -327,6 +327,7 @@ public class GameController : MonoBehaviour
     private void Awake()
     {
         _instance = this;
+        GlobalData.InitializePreferences();
         LoadTranslationForCurrentLanguage();
 
         if (MainCamera != null)
@@ -1450,9 +1451,8 @@ public class GameController : MonoBehaviour
 
     internal bool IsTopMenu(GameObject pausedOverlay)
     {
-        // Compares with the field PausedOverlay, not the argument. Stack.Last() is the bottom, the
-        // first menu pushed, not the top.
-        return menus.Count > 0 && menus.Last() == PausedOverlay;
+        // Peek is the top of the stack, the menu pushed last.
+        return menus.Count > 0 && menus.Peek() == pausedOverlay;
     }
 
     public enum SocialApiState
@@ -1713,17 +1713,13 @@ public class GameController : MonoBehaviour
                                         LoadWebSaveData(d, d2, (r3, d3) => SaveLoaded(r3, d3, callback));
                                     });
                             }
-                            else
-                            {
-                                Debug.Log("Loading saves, Facebook state is " + facebookState);
-                            }
-
-                            if (facebookState == SocialApiState.Online)
+                            else if (facebookState == SocialApiState.Online)
                             {
                                 LoadWebSaveData(d, new SaveData(true), (r3, d3) => SaveLoaded(r3, d3, callback));
                             }
                             else
                             {
+                                Debug.Log("Loading saves, Facebook state is " + facebookState);
                                 SaveLoaded(r, d, callback);
                             }
                         }));

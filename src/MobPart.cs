@@ -92,7 +92,7 @@ public class MobPart : MonoBehaviour {
 		}
 
 		transform.localRotation = changedDir ?
-			Quaternion.Euler(transform.localRotation.eulerAngles + direction) : 
+			Quaternion.Euler(transform.localRotation.eulerAngles + dirVector * maxRotateSpeed) : 
 			Quaternion.Euler(startRotation);
 
 		return changedDir;

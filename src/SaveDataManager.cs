@@ -544,10 +544,9 @@ public abstract class SaveDataManager {
 				if (result != SaveDataManager.OperationResult.Succeeded) {
 					callback(result, null);
 				} else {
-					// ParseSaveData returns null on bad data, so the result can be Succeeded with
-					// a null save.
+					// ParseSaveData returns null on bad data, which is reported as Failed.
 					var save = this.ParseSaveData(data);
-					callback(SaveDataManager.OperationResult.Succeeded, save);
+					callback(save != null ? SaveDataManager.OperationResult.Succeeded : SaveDataManager.OperationResult.Failed, save);
 				}
 			});
 			readState.BeginReading();
@@ -700,6 +699,8 @@ public abstract class SaveDataManager {
 					}
 				}
 			}
+
+			saveData.UpgradeAfterLoad();
 
 			// reset change count web value
 			foreach (var levelData in saveData.Levels) {

@@ -11,6 +11,7 @@ using UnityEngine;
 
 public class WebSaveApi
 {
+		public static string ApiUrl = "https://save-api.example/WebApi/webapi.php";
 		public string lastError;
 		private string Salt = "SALT_PLACEHOLDER";
 
@@ -56,7 +57,7 @@ public class WebSaveApi
 				string hashString = string.Concat (hash.Select (b => b.ToString ("X2")).ToArray ());
 
 				// Setup request data
-				WWW w = new WWW (string.Format ("https://save-api.example/WebApi/webapi.php?fbId={0}&playId={1}&checksum={2}",
+				WWW w = new WWW (string.Format (ApiUrl + "?fbId={0}&playId={1}&checksum={2}",
 					           WWW.EscapeURL (facebookId), WWW.EscapeURL (playId), WWW.EscapeURL (hashString)));
 		
 				yield return w;
@@ -287,7 +288,7 @@ public class WebSaveApi
 				formData.AddBinaryData ("content", Encoding.UTF8.GetBytes (jsonText), null, "application/json");
 		
 				// Send the API request
-				WWW w = new WWW ("https://save-api.example/WebApi/webapi.php", formData);
+				WWW w = new WWW (ApiUrl, formData);
 		
 				yield return w;
 		

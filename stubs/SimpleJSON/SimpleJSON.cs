@@ -1,0 +1,231 @@
+// Stand-in for SimpleJSON: a small JSON tree for the web save code; parsing and string escaping are System.Text.Json's.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+
+namespace SimpleJSON
+{
+    public static class JSON
+    {
+        // Null or empty text gives null; text that is not JSON throws JsonException.
+        public static JSONNode Parse(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                return null;
+            }
+            using (var doc = JsonDocument.Parse(text))
+            {
+                return From(doc.RootElement);
+            }
+        }
+
+        static JSONNode From(JsonElement e)
+        {
+            switch (e.ValueKind)
+            {
+                case JsonValueKind.Object:
+                    var obj = new JSONClass();
+                    foreach (var p in e.EnumerateObject())
+                    {
+                        obj.Add(p.Name, From(p.Value));
+                    }
+                    return obj;
+                case JsonValueKind.Array:
+                    var arr = new JSONArray();
+                    foreach (var item in e.EnumerateArray())
+                    {
+                        arr.Add(From(item));
+                    }
+                    return arr;
+                case JsonValueKind.String:
+                    return new JSONData(e.GetString());
+                case JsonValueKind.Null:
+                    return new JSONData(null, JSONData.Kind.Null);
+                default:
+                    return new JSONData(e.GetRawText(), JSONData.Kind.Literal);
+            }
+        }
+    }
+
+    public abstract class JSONNode
+    {
+        static readonly JsonSerializerOptions escaping = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+        public virtual string Value { get => string.Empty; set { } }
+        public virtual int Count => 0;
+        public virtual JSONNode this[string key] { get => JSONData.Missing(); set { } }
+        public virtual JSONNode this[int index] { get => JSONData.Missing(); set { } }
+
+        public virtual void Add(string key, JSONNode item) { }
+        public void Add(JSONNode item) => Add(null, item);
+
+        public int AsInt => (int)AsDouble;
+        public float AsFloat => (float)AsDouble;
+        public double AsDouble => double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0;
+        public bool AsBool => bool.TryParse(Value, out var b) ? b : AsDouble != 0;
+        // A node that is not an array or object reads as an empty one, as a missing part would.
+        public JSONArray AsArray => this as JSONArray ?? new JSONArray();
+        public JSONClass AsObject => this as JSONClass ?? new JSONClass();
+
+        public static implicit operator JSONNode(string s) => new JSONData(s);
+
+        public override string ToString()
+        {
+            var sb = new StringBuilder();
+            Write(sb);
+            return sb.ToString();
+        }
+
+        internal abstract void Write(StringBuilder sb);
+
+        internal static void WriteString(StringBuilder sb, string s) => sb.Append(JsonSerializer.Serialize(s, escaping));
+    }
+
+    public class JSONData : JSONNode
+    {
+        internal enum Kind { String, Literal, Null, Missing }
+
+        Kind kind;
+        string value;
+
+        public JSONData(string value) : this(value, value == null ? Kind.Null : Kind.String) { }
+
+        public JSONData(double value) : this(value.ToString("R", CultureInfo.InvariantCulture), Kind.Literal) { }
+
+        public JSONData(int value) : this(value.ToString(CultureInfo.InvariantCulture), Kind.Literal) { }
+
+        public JSONData(bool value) : this(value ? "true" : "false", Kind.Literal) { }
+
+        internal JSONData(string value, Kind kind)
+        {
+            this.value = value;
+            this.kind = kind;
+        }
+
+        internal static JSONData Missing() => new JSONData(null, Kind.Missing);
+
+        // A JSON null reads as "null"; a missing key as "".
+        public override string Value
+        {
+            get => kind == Kind.Null ? "null" : value ?? string.Empty;
+            set
+            {
+                this.value = value;
+                kind = value == null ? Kind.Null : Kind.String;
+            }
+        }
+
+        internal override void Write(StringBuilder sb)
+        {
+            if (kind == Kind.String)
+            {
+                WriteString(sb, value);
+            }
+            else
+            {
+                sb.Append(kind == Kind.Literal ? value : "null");
+            }
+        }
+    }
+
+    public class JSONArray : JSONNode, IEnumerable<JSONNode>
+    {
+        readonly List<JSONNode> items = new List<JSONNode>();
+
+        public override int Count => items.Count;
+
+        public override JSONNode this[int index]
+        {
+            get => index >= 0 && index < items.Count ? items[index] : JSONData.Missing();
+            set
+            {
+                if (index >= 0 && index < items.Count)
+                {
+                    items[index] = value;
+                }
+                else
+                {
+                    items.Add(value);
+                }
+            }
+        }
+
+        public override void Add(string key, JSONNode item) => items.Add(item ?? new JSONData(null));
+
+        public IEnumerator<JSONNode> GetEnumerator() => items.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        internal override void Write(StringBuilder sb)
+        {
+            sb.Append('[');
+            for (int i = 0; i < items.Count; i++)
+            {
+                if (i > 0)
+                {
+                    sb.Append(',');
+                }
+                items[i].Write(sb);
+            }
+            sb.Append(']');
+        }
+    }
+
+    public class JSONClass : JSONNode, IEnumerable<KeyValuePair<string, JSONNode>>
+    {
+        readonly OrderedDictionary<string, JSONNode> items = new OrderedDictionary<string, JSONNode>();
+
+        public override int Count => items.Count;
+
+        public override JSONNode this[string key]
+        {
+            get => key != null && items.TryGetValue(key, out var node) ? node : JSONData.Missing();
+            set => Add(key, value);
+        }
+
+        public override JSONNode this[int index]
+        {
+            get => index >= 0 && index < items.Count ? items.GetAt(index).Value : JSONData.Missing();
+            set
+            {
+                if (index >= 0 && index < items.Count)
+                {
+                    items.SetAt(index, value);
+                }
+            }
+        }
+
+        public override void Add(string key, JSONNode item) => items[key ?? Guid.NewGuid().ToString()] = item ?? new JSONData(null);
+
+        public bool TryGetValue(string key, out JSONNode node) => items.TryGetValue(key, out node);
+
+        public IEnumerable<string> Keys => items.Keys;
+
+        public IEnumerator<KeyValuePair<string, JSONNode>> GetEnumerator() => items.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        internal override void Write(StringBuilder sb)
+        {
+            sb.Append('{');
+            bool first = true;
+            foreach (var pair in items)
+            {
+                if (!first)
+                {
+                    sb.Append(',');
+                }
+                first = false;
+                WriteString(sb, pair.Key);
+                sb.Append(':');
+                pair.Value.Write(sb);
+            }
+            sb.Append('}');
+        }
+    }
+}

@@ -1,0 +1,322 @@
+// Stand-in for the engine (UnityEngine): game objects holding components in a hierarchy, for running the game's scripts off the engine.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum SendMessageOptions
+    {
+        RequireReceiver = 0,
+        DontRequireReceiver = 1,
+    }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool selfActive = true;
+        internal bool keepOnLoad;
+        internal bool destroying;
+        private Transform tr;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name) : this(name, typeof(Transform), false)
+        {
+        }
+
+        // A RectTransform among the types replaces the Transform.
+        public GameObject(string name, params Type[] components)
+            : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0 ? typeof(RectTransform) : typeof(Transform), false)
+        {
+            foreach (Type t in components)
+            {
+                if (!typeof(Transform).IsAssignableFrom(t))
+                {
+                    AddComponent(t);
+                }
+            }
+        }
+
+        internal GameObject(string name, Type transformType, bool internalCtor)
+        {
+            this.name = name;
+            tr = (Transform)CreateComponent(transformType);
+            EngineHost.live.Add(this);
+        }
+
+        public Transform transform => tr;
+
+        public string tag { get; set; } = "Untagged";
+
+        public int layer { get; set; }
+
+        public bool activeSelf => selfActive;
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                for (GameObject g = this; !ReferenceEquals(g, null); g = ReferenceEquals(g.tr.parentT, null) ? null : g.tr.parentT.gameObject)
+                {
+                    if (!g.selfActive || g.destroyed)
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (selfActive != value)
+            {
+                selfActive = value;
+                EngineHost.Refresh(this);
+            }
+        }
+
+        public bool CompareTag(string t) => tag == t;
+
+        // Creates a component without messages; the caller decides when Awake may run.
+        internal Component CreateComponent(Type t)
+        {
+            GameObject previous = Component.constructing;
+            Component.constructing = this;
+            Component c;
+            try
+            {
+                c = (Component)Activator.CreateInstance(t, true);
+            }
+            finally
+            {
+                Component.constructing = previous;
+            }
+            components.Add(c);
+            return c;
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
+        {
+            if (destroyed || componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
+            {
+                Debug.LogError("AddComponent failed: " + componentType + " on " + name);
+                return null;
+            }
+            if (typeof(Transform).IsAssignableFrom(componentType))
+            {
+                if (componentType == typeof(RectTransform) && !(tr is RectTransform))
+                {
+                    ReplaceTransform();
+                    return tr;
+                }
+                Debug.LogError("Can't add a second Transform to " + name);
+                return null;
+            }
+            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                {
+                    if (t != null && ReferenceEquals(GetComponent(t), null))
+                    {
+                        AddComponent(t);
+                    }
+                }
+            }
+            Component c = CreateComponent(componentType);
+            EngineHost.Refresh(this);
+            return c;
+        }
+
+        private void ReplaceTransform()
+        {
+            Transform old = tr;
+            components.Remove(old);
+            RectTransform rt = (RectTransform)CreateComponent(typeof(RectTransform));
+            components.Remove(rt);
+            components.Insert(0, rt);
+            rt.localPosition = old.localPosition;
+            rt.localRotation = old.localRotation;
+            rt.localScale = old.localScale;
+            if (!ReferenceEquals(old.parentT, null))
+            {
+                List<Transform> siblings = old.parentT.children;
+                siblings[siblings.IndexOf(old)] = rt;
+                rt.parentT = old.parentT;
+            }
+            foreach (Transform child in old.children)
+            {
+                child.parentT = rt;
+                rt.children.Add(child);
+            }
+            old.destroyed = true;
+            tr = rt;
+        }
+
+        public T GetComponent<T>()
+        {
+            foreach (Component c in components)
+            {
+                if (c is T t && !c.destroyed)
+                {
+                    return t;
+                }
+            }
+            return default(T);
+        }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in components)
+            {
+                if (type.IsInstanceOfType(c) && !c.destroyed)
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            List<T> found = new List<T>();
+            foreach (Component c in components)
+            {
+                if (c is T t && !c.destroyed)
+                {
+                    found.Add(t);
+                }
+            }
+            return found.ToArray();
+        }
+
+        // Depth first, self included; only objects active in hierarchy unless includeInactive.
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            T[] all = GetComponentsInChildren<T>(includeInactive);
+            return all.Length > 0 ? all[0] : default(T);
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            List<T> found = new List<T>();
+            foreach (GameObject go in EngineHost.Subtree(this))
+            {
+                if (includeInactive || go.activeInHierarchy)
+                {
+                    found.AddRange(go.GetComponents<T>());
+                }
+            }
+            return found.ToArray();
+        }
+
+        public T GetComponentInParent<T>(bool includeInactive = false)
+        {
+            for (Transform t = tr; !ReferenceEquals(t, null); t = t.parentT)
+            {
+                if (includeInactive || t.gameObject.activeInHierarchy)
+                {
+                    T found = t.gameObject.GetComponent<T>();
+                    if (found != null)
+                    {
+                        return found;
+                    }
+                }
+            }
+            return default(T);
+        }
+
+        public void SendMessage(string methodName) => Deliver(methodName, null, false, SendMessageOptions.RequireReceiver, false);
+
+        public void SendMessage(string methodName, object value) => Deliver(methodName, value, true, SendMessageOptions.RequireReceiver, false);
+
+        public void SendMessage(string methodName, SendMessageOptions options) => Deliver(methodName, null, false, options, false);
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => Deliver(methodName, value, true, options, false);
+
+        public void BroadcastMessage(string methodName) => Deliver(methodName, null, false, SendMessageOptions.RequireReceiver, true);
+
+        public void BroadcastMessage(string methodName, object parameter) => Deliver(methodName, parameter, true, SendMessageOptions.RequireReceiver, true);
+
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => Deliver(methodName, null, false, options, true);
+
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => Deliver(methodName, parameter, true, options, true);
+
+        private void Deliver(string methodName, object value, bool hasValue, SendMessageOptions options, bool broadcast)
+        {
+            bool received = false;
+            foreach (GameObject go in broadcast ? EngineHost.Subtree(this) : new List<GameObject> { this })
+            {
+                if (!go.activeInHierarchy)
+                {
+                    continue;
+                }
+                foreach (Component c in go.components.ToArray())
+                {
+                    if (c is MonoBehaviour && !c.destroyed && EngineHost.Call(c, methodName, value, hasValue))
+                    {
+                        received = true;
+                    }
+                }
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        // Only objects active in hierarchy; a '/' in the name walks a path of names.
+        public static GameObject Find(string name)
+        {
+            string[] path = name.Split('/');
+            bool fromRoot = name.StartsWith("/", StringComparison.Ordinal);
+            foreach (GameObject go in EngineHost.live)
+            {
+                if (go.activeInHierarchy && MatchesPath(go, path, fromRoot))
+                {
+                    return go;
+                }
+            }
+            return null;
+        }
+
+        private static bool MatchesPath(GameObject go, string[] path, bool fromRoot)
+        {
+            Transform t = go.tr;
+            int i = path.Length - 1;
+            for (; i >= 0 && path[i].Length > 0; i--, t = t.parentT)
+            {
+                if (ReferenceEquals(t, null) || t.gameObject.name != path[i])
+                {
+                    return false;
+                }
+            }
+            return !fromRoot || ReferenceEquals(t, null);
+        }
+
+        public static GameObject FindGameObjectWithTag(string tag)
+        {
+            GameObject[] all = FindGameObjectsWithTag(tag);
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            List<GameObject> found = new List<GameObject>();
+            foreach (GameObject go in EngineHost.live)
+            {
+                if (go.activeInHierarchy && go.tag == tag)
+                {
+                    found.Add(go);
+                }
+            }
+            return found.ToArray();
+        }
+    }
+}
