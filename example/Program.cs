@@ -3,40 +3,33 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Facebook.Unity.Example;
+using Object = UnityEngine.Object;
 
 internal static class Program
 {
     const float Frame = 1f / 30;
     const float Moment = 2.5f;
     const float PopupSeconds = 3f;
-
-    static GameObject touched;
-    static bool touchedTrigger;
-    static string goneCheck;
-    static AchievementPopup popup;
-    static float popupTime;
+    const string Usage = "commands: press LABEL, key escape, tap NAME, drag DY, throw VX VY, touch NAME, wait SECONDS, background, foreground, quit";
 
     // The screen goes to standard output; the engine's log (Debug, OpenURL, script exceptions) to standard error.
     static TextWriter screen;
+    static GameObject touched;
+    static string goneCheck;
+    static AchievementPopup popup;
+    static float popupTime;
 
     static int Main()
     {
         screen = Console.Out;
         Console.SetOut(Console.Error);
-        string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
-        if (!string.IsNullOrEmpty(dir))
-        {
-            Directory.CreateDirectory(dir);
-            Application.persistentDataPath = dir;
-        }
-        string api = Environment.GetEnvironmentVariable("SAVE_API_URL");
-        if (!string.IsNullOrEmpty(api))
-        {
-            WebSaveApi.ApiUrl = api;
-        }
+        Application.persistentDataPath = Env("GAME_DATA_DIR", null);
+        WebSaveApi.ApiUrl = Env("SAVE_API_URL", WebSaveApi.ApiUrl);
         Input.touchSupported = true;
         Input.multiTouchEnabled = true;
         EngineHost.SetLayerName(Scenes.PlayerLayer, "Player");
@@ -46,7 +39,7 @@ internal static class Program
         Print();
 
         string line;
-        while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+        while ((line = Console.ReadLine()) != null)
         {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#"))
@@ -70,6 +63,16 @@ internal static class Program
                 Debug.LogException(e);
             }
             Run(seconds);
+            if (ConsoleBase.ClickedLabel != null)
+            {
+                Say("no button '" + ConsoleBase.ClickedLabel + "'");
+                ConsoleBase.ClickedLabel = null;
+            }
+            if (EngineHost.QuitRequested)
+            {
+                screen.WriteLine("(the game quit)");
+                break;
+            }
             Print();
         }
         return 0;
@@ -81,54 +84,46 @@ internal static class Program
         string[] words = line.Split(' ', 2);
         string arg = words.Length > 1 ? words[1].Trim() : string.Empty;
         string[] nums = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        DemoGameController ball = Object.FindObjectOfType<DemoGameController>();
         switch (words[0])
         {
             case "press":
                 Press(arg);
                 break;
-            case "key":
-                if (arg == "escape")
-                {
-                    EngineHost.PressKey(KeyCode.Escape);
-                }
-                else
-                {
-                    Say("only 'key escape' is known");
-                }
+            case "key" when arg == "escape":
+                EngineHost.PressKey(KeyCode.Escape);
                 break;
             case "tap":
-                Pointer(arg, 0);
-                break;
             case "drag":
-                Pointer(null, Number(nums, 0));
+                Pointer(words[0] == "tap" ? arg : null, Number(nums, 0));
                 break;
             case "throw":
-                DemoGameController ball = UnityEngine.Object.FindObjectOfType<DemoGameController>();
-                if (ball == null)
+                if (ball == null || !ball.Throw(new Vector2(Number(nums, 0), Number(nums, 1))))
                 {
-                    Say("no ball in this scene");
-                }
-                else if (!ball.Throw(new Vector2(Number(nums, 0), Number(nums, 1))))
-                {
-                    Say("the ball can't be thrown now");
+                    Say("no ball to throw now");
                 }
                 break;
             case "touch":
-                Touch(arg);
+                Touch(ball, arg);
                 break;
             case "wait":
                 return Number(nums, 0);
             case "background":
-                EngineHost.SetPaused(true);
-                break;
             case "foreground":
-                EngineHost.SetPaused(false);
+                EngineHost.SetPaused(words[0] == "background");
                 break;
             default:
-                Say("commands: press LABEL, key escape, tap NAME, drag DY, throw VX VY, touch NAME, wait SECONDS, background, foreground, quit");
+                Say(Usage);
                 break;
         }
         return Moment;
+    }
+
+    // A setting from the environment, or the fallback (for the data folder, null is the engine's default).
+    static string Env(string name, string fallback)
+    {
+        string value = Environment.GetEnvironmentVariable(name);
+        return string.IsNullOrEmpty(value) ? fallback : value;
     }
 
     static float Number(string[] nums, int i)
@@ -142,37 +137,42 @@ internal static class Program
         screen.WriteLine("  (" + message + ")");
     }
 
-    // The last active button with that label, so a prompt on top wins over the menu under it.
+    static GameObject Find(string name)
+    {
+        GameObject o = GameObject.Find(name);
+        if (o == null)
+        {
+            Say("nothing named '" + name + "'");
+        }
+        return o;
+    }
+
+    // The last active button with that label, so a prompt on top wins over the menu under it;
+    // else a label of the SDK's OnGUI menu when one is on screen.
     static void Press(string label)
     {
-        Button found = UnityEngine.Object.FindObjectsOfType<Button>()
-            .LastOrDefault(b => string.Equals(ButtonLabel(b), label, StringComparison.OrdinalIgnoreCase));
-        if (found == null)
+        Button found = Object.FindObjectsOfType<Button>().LastOrDefault(b =>
+            string.Equals(b.GetComponentInChildren<Text>().text, label, StringComparison.OrdinalIgnoreCase));
+        if (found == null && Object.FindObjectOfType<ConsoleBase>() != null)
         {
-            Say("no button '" + label + "'");
+            ConsoleBase.ClickedLabel = label;
         }
-        else if (!found.Press())
+        else if (found == null || !found.Press())
         {
-            Say("'" + label + "' is disabled");
+            Say(found == null ? "no button '" + label + "'" : "'" + label + "' is disabled");
         }
     }
 
-    static string ButtonLabel(Button b)
-    {
-        Text t = b.GetComponentInChildren<Text>();
-        return t != null ? t.text : b.name;
-    }
-
-    // A tap (name given) or a vertical drag by dy pixels, delivered as the scene's EventTrigger would.
+    // A tap over the named object, or a drag by dy pixels upwards from the middle of the screen,
+    // handed to the map view or the ball's pointer handlers as the scene's EventTrigger would.
     static void Pointer(string name, float dy)
     {
         Vector3 at = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         if (name != null)
         {
-            GameObject o = GameObject.Find(name);
+            GameObject o = Find(name);
             if (o == null)
             {
-                Say("nothing named '" + name + "'");
                 return;
             }
             at = Camera.main.WorldToScreenPoint(o.transform.position);
@@ -181,55 +181,50 @@ internal static class Program
         PointerEventData data = new PointerEventData(EventSystem.current);
         data.position = at;
         data.pressPosition = at;
-        LevelView view = UnityEngine.Object.FindObjectOfType<LevelView>();
-        DemoGameController ball = UnityEngine.Object.FindObjectOfType<DemoGameController>();
+        LevelView view = Object.FindObjectOfType<LevelView>();
+        DemoGameController ball = Object.FindObjectOfType<DemoGameController>();
         if (view != null)
         {
             view.PointerDown(data);
-            if (dy != 0)
-            {
-                data.delta = new Vector2(0, dy);
-                view.DragView(data);
-            }
+            data.delta = new Vector2(0, dy);
+            view.DragView(data);
             view.PointerUp(data);
         }
         else if (ball != null)
         {
             ball.PointerDown(data);
+            data.position = new Vector2(at.x, at.y + dy);
+            Input.mousePosition = data.position;
             ball.PointerUp(data);
-        }
-        else
-        {
-            Say("nothing takes pointer input here");
         }
     }
 
     // The ball enters NAME's trigger or hits it; it leaves what it touched before.
-    static void Touch(string name)
+    static void Touch(DemoGameController ball, string name)
     {
-        DemoGameController ball = UnityEngine.Object.FindObjectOfType<DemoGameController>();
-        GameObject o = GameObject.Find(name);
-        if (ball == null || o == null)
+        GameObject o = ball != null ? Find(name) : null;
+        if (o == null)
         {
-            Say(ball == null ? "no ball in this scene" : "nothing named '" + name + "'");
+            if (ball == null)
+            {
+                Say("no ball in this scene");
+            }
             return;
         }
-        CircleCollider2D ballCollider = ball.GetComponent<CircleCollider2D>();
-        Rigidbody2D body = ball.GetComponent<Rigidbody2D>();
         if (touched != null && touched != o)
         {
-            Contact(touched, touchedTrigger, false, ballCollider, body);
+            Contact(touched, false, ball);
         }
-        Collider2D c = o.GetComponent<Collider2D>();
         touched = o;
-        touchedTrigger = c != null && c.isTrigger;
         goneCheck = name;
-        Contact(o, touchedTrigger, true, ballCollider, body);
+        Contact(o, true, ball);
     }
 
-    static void Contact(GameObject o, bool trigger, bool enter, CircleCollider2D ballCollider, Rigidbody2D body)
+    static void Contact(GameObject o, bool enter, DemoGameController ball)
     {
-        if (trigger)
+        CircleCollider2D ballCollider = ball.GetComponent<CircleCollider2D>();
+        Collider2D c = o.GetComponent<Collider2D>();
+        if (c != null && c.isTrigger)
         {
             o.SendMessage(enter ? "OnTriggerEnter2D" : "OnTriggerExit2D", ballCollider, SendMessageOptions.DontRequireReceiver);
             return;
@@ -237,25 +232,39 @@ internal static class Program
         // Seen from what is hit: the ball's collider and body, moving at minus the ball's velocity.
         Collision2D hit = new Collision2D();
         hit.collider = ballCollider;
-        hit.rigidbody = body;
-        hit.otherCollider = o.GetComponent<Collider2D>();
-        hit.relativeVelocity = -body.velocity;
+        hit.rigidbody = ball.GetComponent<Rigidbody2D>();
+        hit.otherCollider = c;
+        hit.relativeVelocity = -hit.rigidbody.velocity;
         o.SendMessage(enter ? "OnCollisionEnter2D" : "OnCollisionExit2D", hit, SendMessageOptions.DontRequireReceiver);
     }
 
+    // Frames for the given game time; while the game shows a throbber and no prompt (network or
+    // file work) they go on in real time, for up to 15 s, so the work can finish.
     static void Run(float seconds)
     {
-        for (float t = 0; t < seconds - 0.001f && !EngineHost.QuitRequested; t += Frame)
+        System.Diagnostics.Stopwatch real = System.Diagnostics.Stopwatch.StartNew();
+        for (float t = 0; !EngineHost.QuitRequested && (t < seconds - 0.001f || Busy() && real.Elapsed.TotalSeconds < 15); t += Frame)
         {
             EngineHost.Step(Frame);
             Animate();
+            if (Busy())
+            {
+                Thread.Sleep(10);
+            }
         }
+    }
+
+    static bool Busy()
+    {
+        GameController gc = GameController._instance;
+        return gc != null && (gc.ThrobberOverlay.activeInHierarchy || gc.AsyncThrobberOverlay.activeInHierarchy)
+            && Object.FindObjectOfType<PromptInfo>() == null;
     }
 
     // What the achievement popup's animation does in the game: it ends after a while and calls AchievementPopupDone.
     static void Animate()
     {
-        AchievementPopup p = UnityEngine.Object.FindObjectOfType<AchievementPopup>();
+        AchievementPopup p = Object.FindObjectOfType<AchievementPopup>();
         if (p != popup)
         {
             popup = p;
@@ -275,22 +284,19 @@ internal static class Program
         {
             screen.WriteLine("  (" + goneCheck + " is gone)");
         }
-        LevelView view = UnityEngine.Object.FindObjectOfType<LevelView>();
+        LevelView view = Object.FindObjectOfType<LevelView>();
         GameObject ball = GameObject.FindGameObjectWithTag("Ball");
         if (view != null && ball != null)
         {
             screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "  (map: view at y {0:0.0}, ball at y {1:0.0})", view.transform.position.y, ball.transform.position.y));
         }
-        foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+        foreach (Transform t in Object.FindObjectsOfType<Transform>().Where(r => r.parent == null))
         {
-            if (t.parent == null)
-            {
-                Walk(t);
-            }
+            Walk(t);
         }
     }
 
-    // Texts in hierarchy order; a button prints as [its texts], disabled ones marked.
+    // Texts (UI and world) in hierarchy order; a button prints as [its texts], marked when disabled.
     static void Walk(Transform t)
     {
         GameObject o = t.gameObject;
@@ -299,25 +305,24 @@ internal static class Program
             return;
         }
         Button b = o.GetComponent<Button>();
-        if (b != null)
-        {
-            string label = string.Join(" ", o.GetComponentsInChildren<Text>().Select(x => x.text).Where(s => !string.IsNullOrEmpty(s)));
-            screen.WriteLine("  [" + label + "]" + (b.interactable ? string.Empty : " (disabled)"));
-            return;
-        }
         Text text = o.GetComponent<Text>();
         TextMesh mesh = o.GetComponent<TextMesh>();
         string s = text != null && text.color.a > 0 ? text.text : mesh != null ? mesh.text : null;
-        if (!string.IsNullOrEmpty(s))
+        if (b != null)
         {
-            foreach (string part in s.Split('\n'))
-            {
-                screen.WriteLine("  " + part.TrimEnd('\r'));
-            }
+            s = "[" + string.Join(" ", o.GetComponentsInChildren<Text>().Select(x => x.text).Where(x => !string.IsNullOrEmpty(x))) + "]"
+                + (b.interactable ? string.Empty : " (disabled)");
         }
-        foreach (Transform child in t)
+        foreach (string part in (s ?? string.Empty).Split('\n').Where(x => x.Trim().Length > 0))
         {
-            Walk(child);
+            screen.WriteLine("  " + part.TrimEnd('\r'));
+        }
+        if (b == null)
+        {
+            foreach (Transform child in t)
+            {
+                Walk(child);
+            }
         }
     }
 }

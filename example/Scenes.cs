@@ -1,4 +1,5 @@
 // The example host's scene builder: fills each scene by name with the objects and wiring the game's inspector would give (art left blank).
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -23,33 +24,29 @@ internal static class Scenes
         cam.transform.position = new Vector3(0, 0, -10);
         GameController gc = Controller(cam);
         Music();
-        if (scene == "MainMenu")
-        {
-            MainMenu(gc);
-        }
-        else if (scene == "LevelMenu")
-        {
-            LevelMenu(gc, cam);
-        }
-        else
-        {
-            Level(gc, cam);
-        }
+        Action<GameController, Camera> fill = scene == "MainMenu" ? MainMenu : scene == "LevelMenu" ? LevelMenu : Level;
+        fill(gc, cam);
         foreach (GameObject root in roots)
         {
             root.SetActive(true);
         }
     }
 
-    static GameObject Root(string name, string tag = null)
+    static GameObject Root(string name, string tag = "Untagged")
     {
         GameObject o = new GameObject(name);
         o.SetActive(false);
-        if (tag != null)
-        {
-            o.tag = tag;
-        }
+        o.tag = tag;
         roots.Add(o);
+        return o;
+    }
+
+    // A level object at (x, y) with a circle collider, a trigger or solid.
+    static GameObject Thing(string name, float x, float y, bool trigger)
+    {
+        GameObject o = Root(name);
+        o.transform.position = new Vector3(x, y, 0);
+        o.AddComponent<CircleCollider2D>().isTrigger = trigger;
         return o;
     }
 
@@ -114,11 +111,7 @@ internal static class Scenes
 
         // The fade-out's end calls ProceedToNextScene, as the fader's animation state does in the game.
         gc.fader = Add<Animator>(root, "Fader");
-        CallMethodOnObjectByName proceed = new CallMethodOnObjectByName();
-        proceed.ObjectTag = "GameController";
-        proceed.ComponentTypeName = "GameController";
-        proceed.MethodName = "ProceedToNextScene";
-        gc.fader.AddBehaviour("BeginFadeOut", proceed);
+        gc.fader.AddBehaviour("BeginFadeOut", new CallMethodOnObjectByName { ObjectTag = "GameController", ComponentTypeName = "GameController", MethodName = "ProceedToNextScene" });
 
         gc.NormalOverlay = Panel(root, "HUD", null, true);
         gc.ThrobberOverlay = Panel(root, "Throbber");
@@ -130,15 +123,12 @@ internal static class Scenes
         GameObject prompt = Child(prefabs, "Prompt", ui: true);
         PromptInfo info = prompt.AddComponent<PromptInfo>();
         info.message = Label(prompt, "Message", "");
-        Button positive = Btn(prompt, "Positive", info.PositiveClick);
-        Button negative = Btn(prompt, "Negative", info.NegativeClick);
-        Button cancel = Btn(prompt, "Cancel", info.CancelClick);
-        info.positive = positive.gameObject;
-        info.negative = negative.gameObject;
-        info.cancel = cancel.gameObject;
-        info.positiveText = positive.GetComponentInChildren<Text>(true);
-        info.negativeText = negative.GetComponentInChildren<Text>(true);
-        info.cancelText = cancel.GetComponentInChildren<Text>(true);
+        info.positiveText = Btn(prompt, "Positive", info.PositiveClick).GetComponentInChildren<Text>(true);
+        info.negativeText = Btn(prompt, "Negative", info.NegativeClick).GetComponentInChildren<Text>(true);
+        info.cancelText = Btn(prompt, "Cancel", info.CancelClick).GetComponentInChildren<Text>(true);
+        info.positive = info.positiveText.transform.parent.gameObject;
+        info.negative = info.negativeText.transform.parent.gameObject;
+        info.cancel = info.cancelText.transform.parent.gameObject;
         gc.PromptPrefab = prompt;
 
         GameObject popup = Child(prefabs, "AchievementPopup", ui: true);
@@ -147,9 +137,6 @@ internal static class Scenes
         ap.text = Label(popup, "Name", "");
         ap.image = Child(popup, "Image", ui: true).AddComponent<Image>();
         ap.particles = popup.AddComponent<ParticleSystem>();
-        ap.imageSilver = new Sprite { name = "silver" };
-        ap.imageGold = new Sprite { name = "gold" };
-        ap.imageRainbow = new Sprite { name = "rainbow" };
         gc.CurrentAchievementPrefab = popup;
 
         GameObject ad = Child(prefabs, "VideoAdPopup", ui: true);
@@ -169,14 +156,11 @@ internal static class Scenes
         mm.tracks = new MusicManager.MusicTrack[titles.Length];
         for (int i = 0; i < titles.Length; i++)
         {
-            mm.tracks[i] = new MusicManager.MusicTrack();
-            mm.tracks[i].title = titles[i];
-            mm.tracks[i].track = new AudioClip(titles[i], 60 + 15 * i);
-            mm.tracks[i].credits = new TextAsset("Blank track " + (i + 1));
+            mm.tracks[i] = new MusicManager.MusicTrack { title = titles[i], track = new AudioClip(titles[i], 60 + 15 * i), credits = new TextAsset("Blank track " + (i + 1)) };
         }
     }
 
-    static void MainMenu(GameController gc)
+    static void MainMenu(GameController gc, Camera cam)
     {
         GameObject menu = gc.NormalOverlay;
         Label(menu, "Title", "Main Menu");
@@ -185,12 +169,16 @@ internal static class Scenes
         Btn(menu, "Achievements", gc.PushAchievementsMenu);
         Btn(menu, "Google", gc.LoginWithGoogle);
         Btn(menu, "Facebook", gc.LoginWithFacebook);
-        Btn(menu, "Music", ToggleMusic);
-        Btn(menu, "Rate", gc.AskForGameReview);
+        // MusicManager's Toggle is internal to the game's assembly; its public Play and Stop are what buttons reach.
+        Btn(menu, "Music On", () => MusicManager._instance.Play());
+        Btn(menu, "Music Off", () => MusicManager._instance.Stop());
+        Btn(menu, "Rate", gc.AskForGameReview).gameObject.AddComponent<OnlyInSomePlatforms>();
         LaunchWebsite site = menu.AddComponent<LaunchWebsite>();
         site.URL = "https://www.example.com/";
         Btn(menu, "Website", site.LaunchUrl);
         Btn(menu, "Quit", gc.ExitGame);
+        // The SDK's example menu, drawn with OnGUI; its buttons are reached by label (ConsoleBase.ClickedLabel).
+        menu.AddComponent(Type.GetType("Facebook.Unity.Example.AppLinks, Assembly-CSharp"));
         Label(gc.gameObject, "Music", "").gameObject.AddComponent<MusicDisplay>();
 
         GameObject list = Panel(gc.gameObject, "Achievements", "Achievements");
@@ -210,20 +198,6 @@ internal static class Scenes
         ae.text2 = Label(entry, "Description", "");
         ae.text3 = Label(entry, "Date", "");
         build.AchievementPrefab = entry;
-    }
-
-    // The game's Toggle is internal to its assembly; Play and Stop are what a menu button can reach.
-    static void ToggleMusic()
-    {
-        MusicManager mm = MusicManager._instance;
-        if (mm.CurrentTrack != null)
-        {
-            mm.Stop();
-        }
-        else
-        {
-            mm.Play();
-        }
     }
 
     static void LevelMenu(GameController gc, Camera cam)
@@ -270,7 +244,12 @@ internal static class Scenes
         Label(hud, "Number", "").gameObject.AddComponent<LevelNumberDisplay>();
         Label(hud, "Name", "").gameObject.AddComponent<LevelNameDisplay>();
         Btn(hud, "Play", lm.PlaySelectedLevel);
-        Btn(hud, "Back", back.DoReturn);
+        // Back plays the fader's state whose entry loads the main menu; Escape goes through ReturnTo.
+        StartFadeOut fade = hud.AddComponent<StartFadeOut>();
+        fade.animator = gc.fader;
+        fade.animationName = "BackToMainMenu";
+        gc.fader.AddBehaviour(fade.animationName, new LoadNewLevel { SceneToLoad = "MainMenu" });
+        Btn(hud, "Back", fade.FadeOut);
     }
 
     static void Level(GameController gc, Camera cam)
@@ -293,12 +272,16 @@ internal static class Scenes
         ball.AddComponent<DemoGameController>();
         Sprite(ball, "Image");
 
-        GameObject secret = Root("Secret");
-        secret.transform.position = new Vector3(3, 1.5f, -1);
-        secret.AddComponent<CircleCollider2D>().isTrigger = true;
+        GameObject secret = Thing("Secret", 3, 1.5f, true);
         secret.AddComponent<SpriteRenderer>().sharedMaterial = new Material();
         RevealSecret cover = secret.AddComponent<RevealSecret>();
         cover.detectLayers = 1 << PlayerLayer;
+
+        GameObject gate = Thing("Gate", -3, 5, true);
+        ReverseSecret reverse = gate.AddComponent<ReverseSecret>();
+        reverse.targetMaterials = gate.AddComponent<SpriteRenderer>();
+        reverse.targetMaterials.sharedMaterial = new Material();
+        reverse.detectLayers = 1 << PlayerLayer;
 
         Piece("Light1", 1.5f, 1);
         Piece("Light2", -1.5f, 2);
@@ -311,23 +294,17 @@ internal static class Scenes
         end.isEndStar = true;
         end.EndPieceDarkness = Add<ParticleSystem>(end.gameObject, "Darkness");
         end.EndPieceLight = Add<ParticleSystem>(end.gameObject, "Glow");
+        end.EndPieceLight.gameObject.AddComponent<LookAt>().Target = ball.transform;
 
-        GameObject bumper = Root("Bumper");
-        bumper.transform.position = new Vector3(0, 8, 0);
-        bumper.AddComponent<CircleCollider2D>();
+        GameObject bumper = Thing("Bumper", 0, 8, false);
         bumper.AddComponent<Animator>();
         Bouncy bouncy = bumper.AddComponent<Bouncy>();
         bouncy.angleOffset = -90;
         bouncy.bounceForce = new Vector2(0, -10);
 
-        GameObject wall = Root("Wall");
-        wall.transform.position = new Vector3(-3, 2, 0);
-        wall.AddComponent<PolygonCollider2D>();
-        wall.AddComponent<Breakable>().breakForce = 4;
+        Thing("Wall", -3, 2, false).AddComponent<Breakable>().breakForce = 4;
 
-        GameObject mob = Root("Mob");
-        mob.transform.position = new Vector3(3, 5, 0);
-        mob.AddComponent<CircleCollider2D>();
+        GameObject mob = Thing("Mob", 3, 5, false);
         mob.AddComponent<EntityController>();
         mob.AddComponent<ThreatInfo>().recoveryTime = 1;
         for (int i = 0; i < 2; i++)
@@ -351,14 +328,12 @@ internal static class Scenes
             terrain.Polygon.AppendVertex(v);
         }
 
-        GameObject kill = Root("KillZone");
-        kill.transform.position = new Vector3(0, -5, 0);
-        kill.AddComponent<CircleCollider2D>().isTrigger = true;
-        kill.AddComponent<TriggerEvents>().onTriggerEnter2D.AddListener(c => gc.PushLoseMenu());
+        Thing("KillZone", 0, -5, true).AddComponent<TriggerEvents>().onTriggerEnter2D.AddListener(c => gc.PushLoseMenu());
 
         GameObject hud = gc.NormalOverlay;
         hud.AddComponent<ReturnToMenu>();
         Label(hud, "Light", "").gameObject.AddComponent<ScoreLabel>();
+        Label(hud, "Hint", "Drag to throw").gameObject.AddComponent<TouchDependant>();
         Undo(hud, gc, false);
         Btn(hud, "Pause", gc.PushPauseMenu);
 
@@ -371,6 +346,8 @@ internal static class Scenes
 
         gc.WinOverlay = Panel(gc.gameObject, "Win", "Level complete!");
         Label(gc.WinOverlay, "Stars", "").gameObject.AddComponent<ScoreLabel>().win = true;
+        gc.WinOverlay.AddComponent<ParticleSystem>();
+        gc.WinOverlay.AddComponent<UnscaledTimeParticle>();
         Btn(gc.WinOverlay, "Next", gc.FadeToMenuNext);
         Btn(gc.WinOverlay, "Restart", gc.FadeToRestart);
         Btn(gc.WinOverlay, "Levels", gc.FadeToMenu);
@@ -383,9 +360,7 @@ internal static class Scenes
 
     static PieceOfLight Piece(string name, float x, float y)
     {
-        GameObject o = Root(name);
-        o.transform.position = new Vector3(x, y, 0);
-        o.AddComponent<CircleCollider2D>().isTrigger = true;
+        GameObject o = Thing(name, x, y, true);
         PieceOfLight p = o.AddComponent<PieceOfLight>();
         p.acceleration = 30;
         p.Lights = new[] { Sprite(o, "Halo") };
@@ -399,14 +374,8 @@ internal static class Scenes
         Button b = Btn(parent, "Undo", gc.PerformUndo);
         CanUndo cu = b.gameObject.AddComponent<CanUndo>();
         cu.undoButton = b;
-        if (long_)
-        {
-            cu.chargesAvilable = Label(parent, "Charges", "");
-        }
-        else
-        {
-            cu.shortCharges = Label(b.gameObject, "Charges", "");
-        }
+        cu.chargesAvilable = long_ ? Label(parent, "Charges", "") : null;
+        cu.shortCharges = long_ ? null : Label(b.gameObject, "Charges", "");
     }
 }
 
