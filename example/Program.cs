@@ -18,7 +18,7 @@ internal static class Program
     const string Usage = "commands: press LABEL, key escape, tap NAME, drag DY, throw VX VY, touch NAME, wait SECONDS, background, foreground, quit";
 
     // The screen goes to standard output; the engine's log (Debug, OpenURL, script exceptions) to standard error.
-    static TextWriter screen;
+    internal static TextWriter screen;
     static GameObject touched;
     static string goneCheck;
     static AchievementPopup popup;
@@ -30,12 +30,7 @@ internal static class Program
         Console.SetOut(Console.Error);
         Application.persistentDataPath = Env("GAME_DATA_DIR", null);
         WebSaveApi.ApiUrl = Env("SAVE_API_URL", WebSaveApi.ApiUrl);
-        Input.touchSupported = true;
-        Input.multiTouchEnabled = true;
-        EngineHost.SetLayerName(Scenes.PlayerLayer, "Player");
-        EngineHost.SetScenes(Scenes.BuildList, Scenes.Build);
-        EngineHost.LoadScene(Scenes.BuildList[0]);
-        Run(Moment);
+        Start();
         Print();
 
         string line;
@@ -51,23 +46,7 @@ internal static class Program
             {
                 break;
             }
-            goneCheck = null;
-            float seconds = Moment;
-            try
-            {
-                seconds = Command(line);
-            }
-            catch (Exception e)
-            {
-                // As the engine does with a script's exception: log it and go on.
-                Debug.LogException(e);
-            }
-            Run(seconds);
-            if (ConsoleBase.ClickedLabel != null)
-            {
-                Say("no button '" + ConsoleBase.ClickedLabel + "'");
-                ConsoleBase.ClickedLabel = null;
-            }
+            Do(line);
             if (EngineHost.QuitRequested)
             {
                 screen.WriteLine("(the game quit)");
@@ -76,6 +55,39 @@ internal static class Program
             Print();
         }
         return 0;
+    }
+
+    // Sets up the engine's side and loads the first scene.
+    internal static void Start()
+    {
+        Input.touchSupported = true;
+        Input.multiTouchEnabled = true;
+        EngineHost.SetLayerName(Scenes.PlayerLayer, "Player");
+        EngineHost.SetScenes(Scenes.BuildList, Scenes.Build);
+        EngineHost.LoadScene(Scenes.BuildList[0]);
+        Run(Moment);
+    }
+
+    // Runs one command, then frames for a moment.
+    internal static void Do(string line)
+    {
+        goneCheck = null;
+        float seconds = Moment;
+        try
+        {
+            seconds = Command(line);
+        }
+        catch (Exception e)
+        {
+            // As the engine does with a script's exception: log it and go on.
+            Debug.LogException(e);
+        }
+        Run(seconds);
+        if (ConsoleBase.ClickedLabel != null)
+        {
+            Say("no button '" + ConsoleBase.ClickedLabel + "'");
+            ConsoleBase.ClickedLabel = null;
+        }
     }
 
     // Runs one command and answers how long to run frames after it.
@@ -277,7 +289,7 @@ internal static class Program
         }
     }
 
-    static void Print()
+    internal static void Print()
     {
         screen.WriteLine("[" + Application.loadedLevelName + "]");
         if (goneCheck != null && (touched == null || !touched.activeInHierarchy))
