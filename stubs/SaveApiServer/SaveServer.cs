@@ -6,12 +6,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
-using System.Web;
 
 namespace SaveApiServer
 {
@@ -26,8 +24,6 @@ namespace SaveApiServer
 
         public int Port { get; private set; }
         public string Url => "http://127.0.0.1:" + Port + Path;
-        // When set, requests must carry the checksum the game computes with this salt; null (default) accepts any.
-        public string Salt { get; set; }
         int requestCount;
         public int RequestCount => requestCount;
 
@@ -175,10 +171,6 @@ namespace SaveApiServer
             {
                 return Error("no fbId or playId given");
             }
-            if (!ChecksumMatches(query["checksum"], "GET" + fbId + playId))
-            {
-                return Error("checksum mismatch");
-            }
             lock (gate)
             {
                 var found = Find(fbId, playId).FirstOrDefault();
@@ -191,14 +183,9 @@ namespace SaveApiServer
         {
             form.TryGetValue("fbId", out var fbId);
             form.TryGetValue("playId", out var playId);
-            form.TryGetValue("checksum", out var checksum);
             if (!form.TryGetValue("content", out var contentText))
             {
                 return Error("no content");
-            }
-            if (!ChecksumMatches(checksum, "POST" + fbId + playId + contentText))
-            {
-                return Error("checksum mismatch");
             }
             JsonObject content;
             try
@@ -224,16 +211,6 @@ namespace SaveApiServer
                 Merge(fbId, playId, content);
             }
             return new JsonObject { ["status"] = 0 }.ToJsonString();
-        }
-
-        bool ChecksumMatches(string checksum, string input)
-        {
-            if (Salt == null)
-            {
-                return true;
-            }
-            var hash = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(input + Salt)));
-            return string.Equals(hash, checksum, StringComparison.OrdinalIgnoreCase);
         }
 
         IEnumerable<JsonObject> Find(string fbId, string playId)
@@ -318,20 +295,11 @@ namespace SaveApiServer
             }
         }
 
-        // Form fields of a multipart/form-data or url-encoded body, as UTF-8 text.
+        // Form fields of a multipart/form-data body, as UTF-8 text.
         static Dictionary<string, string> ReadForm(string contentType, byte[] body)
         {
             var form = new Dictionary<string, string>();
             contentType = contentType ?? string.Empty;
-            if (!contentType.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase))
-            {
-                var fields = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body));
-                foreach (string name in fields.AllKeys.Where(k => k != null))
-                {
-                    form[name] = fields[name];
-                }
-                return form;
-            }
             string boundary = contentType.Split(';').Select(p => p.Trim())
                 .Where(p => p.StartsWith("boundary=", StringComparison.OrdinalIgnoreCase))
                 .Select(p => p.Substring(9).Trim('"')).FirstOrDefault();
