@@ -1961,12 +1961,12 @@ public class GameController : MonoBehaviour
         }
 
         /// <summary>
-        /// Runs once. Later calls report the cached state. Sign-in is attempted only when Google is
-        /// the stored choice.
+        /// Runs once, unless the last sign-in failed. Later calls report the cached state. Sign-in is
+        /// attempted only when Google is the stored choice.
         /// </summary>
         public void InitializePlayGames(Action<SocialApiState> callback)
         {
-            if (playGamesState != SocialApiState.Uninitialized)
+            if (playGamesState != SocialApiState.Uninitialized && playGamesState != SocialApiState.Failed)
             {
                 callback(playGamesState);
                 return;
@@ -1981,6 +1981,10 @@ public class GameController : MonoBehaviour
             {
                 PlayGamesLogin(b =>
                     {
+                        if (b != SaveDataManager.OperationResult.Succeeded)
+                        {
+                            playGamesState = SocialApiState.Failed;
+                        }
                         callback(playGamesState);
                     });
             }
@@ -2069,7 +2073,7 @@ public class GameController : MonoBehaviour
 
         internal void InitializeFacebook(Action<SocialApiState> callback)
         {
-            if (facebookState != SocialApiState.Uninitialized)
+            if (facebookState != SocialApiState.Uninitialized && facebookState != SocialApiState.Failed)
             {
                 Debug.Log("Facebook already initialized!");
                 callback(facebookState);
@@ -2101,6 +2105,10 @@ public class GameController : MonoBehaviour
                             Debug.Log("FB is the active choice, logging in");
                             FacebookLogin(b =>
                             {
+                                if (b == 1)
+                                {
+                                    facebookState = SocialApiState.Failed;
+                                }
                                 callback(facebookState);
                             });
                         }
