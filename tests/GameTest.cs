@@ -39,6 +39,8 @@ public abstract class GameTest : IDisposable
         PlayGamesPlatform.ResetForTests();
         Advertisement.ResetForTests();
         Program.screen = screen;
+        // No save server unless a test starts one: this address is refused at once.
+        WebSaveApi.ApiUrl = "http://127.0.0.1:1/WebApi/webapi.php";
     }
 
     public virtual void Dispose()

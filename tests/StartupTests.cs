@@ -40,38 +40,48 @@ public class StartupTests : GameTest
     [Fact]
     public void FailedPlayGamesSignInOffersTryAgainThenGoesOnToFacebookAndTheSave()
     {
-        string url = WebSaveApi.ApiUrl;
-        WebSaveApi.ApiUrl = "http://127.0.0.1:1/WebApi/webapi.php"; // refused at once: no web save
-        try
-        {
-            Start();
-            Listener listener = new GameObject("Listener").AddComponent<Listener>();
-            PlayGamesPlatform.FailNextLogin = true;
+        Start();
+        Listener listener = new GameObject("Listener").AddComponent<Listener>();
+        PlayGamesPlatform.FailNextLogin = true;
 
-            string screen = Do("press Connect with Google");
+        string screen = Do("press Connect with Google");
 
-            Assert.Contains("Automatic connection to Google Play failed", screen);
-            Assert.Contains("[Try Again]", screen);
-            Assert.Contains("[Cancel]", screen);
-            // Play Games comes first: Facebook and the save wait for it.
-            Assert.False(FB.IsInitialized);
-            Assert.Null(Data.SaveDataCached);
+        Assert.Contains("Automatic connection to Google Play failed", screen);
+        Assert.Contains("[Try Again]", screen);
+        Assert.Contains("[Cancel]", screen);
+        // Play Games comes first: Facebook and the save wait for it.
+        Assert.False(FB.IsInitialized);
+        Assert.Null(Data.SaveDataCached);
 
-            screen = Do("press Try Again");
+        screen = Do("press Try Again");
 
-            Assert.Equal(GameController.SocialApiState.Online, Data.playGamesState);
-            Assert.True(FB.IsInitialized);
-            Assert.Equal(GameController.SocialApiState.Offline, Data.facebookState);
-            Assert.NotNull(Data.SaveDataCached);
-            Assert.Equal(1, listener.started);
-            Assert.Equal(1, Settings.SocialApiChoice);
-            Assert.False(Game.IsPaused);
-            Assert.Contains("[Play]", screen);
-        }
-        finally
-        {
-            WebSaveApi.ApiUrl = url;
-        }
+        Assert.Equal(GameController.SocialApiState.Online, Data.playGamesState);
+        Assert.True(FB.IsInitialized);
+        Assert.Equal(GameController.SocialApiState.Offline, Data.facebookState);
+        Assert.NotNull(Data.SaveDataCached);
+        Assert.Equal(1, listener.started);
+        Assert.Equal(1, Settings.SocialApiChoice);
+        Assert.False(Game.IsPaused);
+        Assert.Contains("[Play]", screen);
+    }
+
+    [Fact]
+    public void FailedFacebookSignInOffersTryAgain()
+    {
+        Start();
+        FB.NextLoginResult = "network down";
+
+        string screen = Do("press Connect with Facebook");
+
+        Assert.Contains("Automatic connection to Facebook failed", screen);
+        Assert.Null(Data.SaveDataCached);
+
+        screen = Do("press Try Again");
+
+        Assert.Equal(GameController.SocialApiState.Online, Data.facebookState);
+        Assert.Equal(2, Settings.SocialApiChoice);
+        Assert.NotNull(Data.SaveDataCached);
+        Assert.Contains("[Play]", screen);
     }
 
     [Fact]
