@@ -14,6 +14,8 @@ internal static class Scenes
     // Roots are built inactive and switched on at the end, so Awake sees fields already wired, as after loading.
     static readonly List<GameObject> roots = new List<GameObject>();
     static GameObject prefabs;
+    // Project assets: every scene's GameController gets the same pair, sized once a run.
+    static readonly RenderTexture colorTexture = new RenderTexture(256, 256, 0), lightTexture = new RenderTexture(256, 256, 0);
 
     public static void Build(string scene)
     {
@@ -102,8 +104,8 @@ internal static class Scenes
         GameObject root = Root("GameController", "GameController");
         GameController gc = root.AddComponent<GameController>();
         gc.MainCamera = cam;
-        gc.ColorTexture = new RenderTexture(256, 256, 0);
-        gc.LightTexture = new RenderTexture(256, 256, 0);
+        gc.ColorTexture = colorTexture;
+        gc.LightTexture = lightTexture;
         Child(root, "EventSystem").AddComponent<EventSystem>();
         root.AddComponent<Canvas>();
         Label(root, "Loading", "Loading").gameObject.AddComponent<LoadingFader>();

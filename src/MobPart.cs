@@ -78,16 +78,16 @@ public class MobPart : MonoBehaviour {
 		var dirVector = direction / maxRotateSpeed;
         
 		bool changedDir = false;
-		if (dirVector.x > Time.deltaTime) {
-			dirVector.x = Time.deltaTime;
+		if (Mathf.Abs(dirVector.x) > Time.deltaTime) {
+			dirVector.x = Mathf.Sign(dirVector.x) * Time.deltaTime;
 			changedDir = true;
 		}
-		if (dirVector.y > Time.deltaTime) {
-			dirVector.y = Time.deltaTime;
+		if (Mathf.Abs(dirVector.y) > Time.deltaTime) {
+			dirVector.y = Mathf.Sign(dirVector.y) * Time.deltaTime;
 			changedDir = true;
 		}
-		if (dirVector.z > Time.deltaTime) {
-			dirVector.z = Time.deltaTime;
+		if (Mathf.Abs(dirVector.z) > Time.deltaTime) {
+			dirVector.z = Mathf.Sign(dirVector.z) * Time.deltaTime;
 			changedDir = true;
 		}
 

@@ -294,6 +294,9 @@ public partial class PolygonTerrain : MonoBehaviour {
         index = (index + 1) % signs.Length;
         visited++;
       }
+      if (visited >= signs.Length) {
+        break;
+      }
       List<int> surface = new List<int>();
       surfaces.Add(surface);
       surface.Add(index);

@@ -35,10 +35,11 @@ public class ViewportMargin : MonoBehaviour
         _edge.Right *= referenceCanvas.scaleFactor;
         _edge.Bottom *= referenceCanvas.scaleFactor;
 
-        // Size is the reference camera's minus both margins, e.g. width 1920 - 30 - 30 = 1860.
+        // The rect starts at the bottom-left margin (pixel y counts from the bottom); its size is the
+        // reference camera's minus both margins, e.g. width 1920 - 30 - 30 = 1860.
         var rect = new Rect(
             _edge.Left,
-            _edge.Top,
+            _edge.Bottom,
             (float)referenceCam.pixelWidth - _edge.Left - _edge.Right,
             (float)referenceCam.pixelHeight - _edge.Top - _edge.Bottom
             );
