@@ -7,100 +7,55 @@ namespace Libs.ZLib
 {
     public sealed class zlibConst
     {
-        public const int Z_NO_COMPRESSION = 0;
-        public const int Z_BEST_SPEED = 1;
         public const int Z_BEST_COMPRESSION = 9;
-        public const int Z_DEFAULT_COMPRESSION = -1;
     }
 
-    // Compresses what is written into the output stream; closing it finishes the zlib stream and leaves the output open.
-    public class ZOutputStream : Stream
+    // A zlib stream over another stream, which stays open when this one closes.
+    public abstract class ZlibAdapterStream : Stream
     {
-        ZLibStream zlib;
+        readonly ZLibStream zlib;
 
+        protected ZlibAdapterStream(ZLibStream zlib)
+        {
+            this.zlib = zlib;
+        }
+
+        public override bool CanRead => zlib.CanRead;
+        public override bool CanSeek => false;
+        public override bool CanWrite => zlib.CanWrite;
+        public override long Length => throw new NotSupportedException();
+        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public override int Read(byte[] buffer, int offset, int count) => zlib.Read(buffer, offset, count);
+        public override void Write(byte[] buffer, int offset, int count) => zlib.Write(buffer, offset, count);
+        public override void Flush() => zlib.Flush();
+        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+        public override void SetLength(long value) => throw new NotSupportedException();
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                zlib.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+    }
+
+    // Compresses what is written into the output; closing it finishes the zlib stream.
+    public class ZOutputStream : ZlibAdapterStream
+    {
         public ZOutputStream(Stream output, int level)
+            : base(new ZLibStream(output, level >= zlibConst.Z_BEST_COMPRESSION ? CompressionLevel.SmallestSize : CompressionLevel.Optimal, true))
         {
-            zlib = new ZLibStream(output, ToCompressionLevel(level), true);
-        }
-
-        public ZOutputStream(Stream output) : this(output, zlibConst.Z_DEFAULT_COMPRESSION) { }
-
-        static CompressionLevel ToCompressionLevel(int level)
-        {
-            if (level == 0)
-            {
-                return CompressionLevel.NoCompression;
-            }
-            if (level >= 1 && level <= 3)
-            {
-                return CompressionLevel.Fastest;
-            }
-            return level >= 9 ? CompressionLevel.SmallestSize : CompressionLevel.Optimal;
-        }
-
-        public override bool CanRead => false;
-        public override bool CanSeek => false;
-        public override bool CanWrite => zlib != null;
-        public override long Length => throw new NotSupportedException();
-        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-
-        public override void Write(byte[] buffer, int offset, int count)
-        {
-            ObjectDisposedException.ThrowIf(zlib == null, this);
-            zlib.Write(buffer, offset, count);
-        }
-
-        public override void Flush() => zlib?.Flush();
-        public override int Read(byte[] buffer, int offset, int count) => throw new NotSupportedException();
-        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-        public override void SetLength(long value) => throw new NotSupportedException();
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && zlib != null)
-            {
-                zlib.Dispose();
-                zlib = null;
-            }
-            base.Dispose(disposing);
         }
     }
 
-    // Decompresses zlib data read from the input stream; bad data throws InvalidDataException.
-    public class ZInputStream : Stream
+    // Decompresses zlib data read from the input; bad data throws InvalidDataException.
+    public class ZInputStream : ZlibAdapterStream
     {
-        ZLibStream zlib;
-
         public ZInputStream(Stream input)
+            : base(new ZLibStream(input, CompressionMode.Decompress, true))
         {
-            zlib = new ZLibStream(input, CompressionMode.Decompress, true);
-        }
-
-        public override bool CanRead => zlib != null;
-        public override bool CanSeek => false;
-        public override bool CanWrite => false;
-        public override long Length => throw new NotSupportedException();
-        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-
-        public override int Read(byte[] buffer, int offset, int count)
-        {
-            ObjectDisposedException.ThrowIf(zlib == null, this);
-            return zlib.Read(buffer, offset, count);
-        }
-
-        public override void Flush() { }
-        public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
-        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-        public override void SetLength(long value) => throw new NotSupportedException();
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && zlib != null)
-            {
-                zlib.Dispose();
-                zlib = null;
-            }
-            base.Dispose(disposing);
         }
     }
 }
