@@ -14,6 +14,8 @@ internal static class Scenes
     // Roots are built inactive and switched on at the end, so Awake sees fields already wired, as after loading.
     static readonly List<GameObject> roots = new List<GameObject>();
     static GameObject prefabs;
+    // The achievement class art (silver, gold, rainbow), blank.
+    static readonly Sprite[] classSprites = { new Sprite(), new Sprite(), new Sprite() };
     // Project assets: every scene's GameController gets the same pair, sized once a run.
     static readonly RenderTexture colorTexture = new RenderTexture(256, 256, 0), lightTexture = new RenderTexture(256, 256, 0);
 
@@ -139,6 +141,9 @@ internal static class Scenes
         ap.text = Label(popup, "Name", "");
         ap.image = Child(popup, "Image", ui: true).AddComponent<Image>();
         ap.particles = popup.AddComponent<ParticleSystem>();
+        ap.imageSilver = classSprites[0];
+        ap.imageGold = classSprites[1];
+        ap.imageRainbow = classSprites[2];
         gc.CurrentAchievementPrefab = popup;
 
         GameObject ad = Child(prefabs, "VideoAdPopup", ui: true);
@@ -199,6 +204,9 @@ internal static class Scenes
         ae.text1 = Label(entry, "Title", "");
         ae.text2 = Label(entry, "Description", "");
         ae.text3 = Label(entry, "Date", "");
+        ae.imageSilver = classSprites[0];
+        ae.imageGold = classSprites[1];
+        ae.imageRainbow = classSprites[2];
         build.AchievementPrefab = entry;
     }
 

@@ -1692,9 +1692,9 @@ public class GameController : MonoBehaviour
         }
 
         /// <summary>
-        /// Loads the local save first, then continues on the main thread. When a social provider is
-        /// online, its cloud data is merged through LoadWebSaveData. Otherwise the local result
-        /// goes straight to SaveLoaded.
+        /// Loads the local save first, then continues on the main thread. When it loaded and a social
+        /// provider is online, its cloud data is merged through LoadWebSaveData. Otherwise the local
+        /// result goes straight to SaveLoaded.
         /// </summary>
         public void LoadSave(Action<SaveDataManager.OperationResult, SaveData> callback)
         {
@@ -1705,7 +1705,11 @@ public class GameController : MonoBehaviour
                         new Action(
                         delegate
                         {
-                            if (playGamesState == SocialApiState.Online)
+                            if (r != SaveDataManager.OperationResult.Succeeded)
+                            {
+                                SaveLoaded(r, d, callback);
+                            }
+                            else if (playGamesState == SocialApiState.Online)
                             {
                                 SaveDataManager.GetPlayManager().LoadSave(
                                     (r2, d2) =>
