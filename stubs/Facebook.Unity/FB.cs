@@ -1,5 +1,4 @@
 // Stand-in for the Facebook SDK for Unity: a local sign-in and a Graph API that records calls, for running the game off the device.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -36,7 +35,7 @@ namespace Facebook.Unity
             AccessToken.CurrentAccessToken = null;
         }
 
-        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null)
         {
             IsInitialized = true;
             onInitComplete?.Invoke();
@@ -76,10 +75,8 @@ namespace Facebook.Unity
                 var current = AccessToken.CurrentAccessToken;
                 var granted = (current != null && current.UserId == TestUserId ? current.Permissions : Enumerable.Empty<string>())
                     .Concat(permissions ?? Enumerable.Empty<string>()).Distinct().ToList();
-                AccessToken.CurrentAccessToken = new AccessToken("local-token-" + TestUserId, TestUserId, DateTime.UtcNow.AddDays(60), granted);
-                result.AccessToken = AccessToken.CurrentAccessToken;
+                AccessToken.CurrentAccessToken = new AccessToken(TestUserId, granted);
                 result.RawResult = "{\"user_id\":\"" + TestUserId + "\"}";
-                result.ResultDictionary["user_id"] = TestUserId;
             }
             callback?.Invoke(result);
         }

@@ -13,12 +13,6 @@ namespace GooglePlayGames
         public static bool FailNextLogin;
         public static readonly Dictionary<string, double> ReportedAchievements = new Dictionary<string, double>();
 
-        public static bool FailNextRead
-        {
-            get => LocalSavedGameClient.FailNextRead;
-            set => LocalSavedGameClient.FailNextRead = value;
-        }
-
         public static void AddSnapshot(string name, byte[] data)
         {
             LocalSavedGameClient.Snapshots[name] = data ?? new byte[0];
@@ -30,22 +24,18 @@ namespace GooglePlayGames
             FailNextLogin = false;
             ReportedAchievements.Clear();
             LocalSavedGameClient.Snapshots.Clear();
-            LocalSavedGameClient.FailNextRead = false;
             instance = null;
         }
 
         static PlayGamesPlatform instance;
         string userId;
 
-        PlayGamesPlatform(PlayGamesClientConfiguration configuration)
+        PlayGamesPlatform()
         {
-            Configuration = configuration;
             SavedGame = new LocalSavedGameClient(IsAuthenticated);
         }
 
-        public static PlayGamesPlatform Instance => instance ??= new PlayGamesPlatform(new PlayGamesClientConfiguration());
-
-        public PlayGamesClientConfiguration Configuration { get; private set; }
+        public static PlayGamesPlatform Instance => instance ??= new PlayGamesPlatform();
 
         public ISavedGameClient SavedGame { get; private set; }
 
@@ -53,11 +43,7 @@ namespace GooglePlayGames
         {
             if (instance == null)
             {
-                instance = new PlayGamesPlatform(configuration);
-            }
-            else
-            {
-                instance.Configuration = configuration;
+                instance = new PlayGamesPlatform();
             }
         }
 

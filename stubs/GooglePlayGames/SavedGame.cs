@@ -8,16 +8,12 @@ namespace GooglePlayGames.BasicApi.SavedGame
 {
     public enum ConflictResolutionStrategy
     {
-        UseLongestPlaytime,
-        UseOriginal,
-        UseUnmerged
+        UseLongestPlaytime
     }
 
     public enum SavedGameRequestStatus
     {
         Success,
-        TimeoutError,
-        InternalError,
         AuthenticationError,
         BadInputError
     }
@@ -48,7 +44,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
         }
 
         internal static readonly Dictionary<string, byte[]> Snapshots = new Dictionary<string, byte[]>();
-        internal static bool FailNextRead;
 
         readonly Func<bool> isAuthenticated;
 
@@ -94,11 +89,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
             if (!isAuthenticated())
             {
                 completedCallback(SavedGameRequestStatus.AuthenticationError, null);
-            }
-            else if (FailNextRead)
-            {
-                FailNextRead = false;
-                completedCallback(SavedGameRequestStatus.InternalError, null);
             }
             else if (metadata == null || !metadata.IsOpen || !Snapshots.TryGetValue(metadata.Filename, out data))
             {

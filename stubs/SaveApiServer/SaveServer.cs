@@ -24,8 +24,6 @@ namespace SaveApiServer
 
         public int Port { get; private set; }
         public string Url => "http://127.0.0.1:" + Port + Path;
-        int requestCount;
-        public int RequestCount => requestCount;
 
         public static SaveServer StartOnFreePort()
         {
@@ -69,7 +67,7 @@ namespace SaveApiServer
             l?.Close();
         }
 
-        // Test hooks: the stored record for an id as JSON text (null when none), storing content as if posted, and clearing all.
+        // Test hooks: the stored record for an id as JSON text (null when none), and storing content as if posted.
         public string Lookup(string fbId, string playId)
         {
             lock (gate)
@@ -83,14 +81,6 @@ namespace SaveApiServer
             lock (gate)
             {
                 Merge(fbId, playId, JsonNode.Parse(contentJson).AsObject());
-            }
-        }
-
-        public void Clear()
-        {
-            lock (gate)
-            {
-                records.Clear();
             }
         }
 
@@ -118,7 +108,6 @@ namespace SaveApiServer
             try
             {
                 var request = context.Request;
-                Interlocked.Increment(ref requestCount);
                 if (request.Url.AbsolutePath != Path)
                 {
                     code = 404;

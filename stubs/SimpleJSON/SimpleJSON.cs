@@ -56,16 +56,13 @@ namespace SimpleJSON
     {
         static readonly JsonSerializerOptions escaping = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-        public virtual string Value { get => string.Empty; set { } }
-        public virtual int Count => 0;
-        public virtual JSONNode this[string key] { get => JSONData.Missing(); set { } }
-        public virtual JSONNode this[int index] { get => JSONData.Missing(); set { } }
+        public virtual string Value => string.Empty;
+        public virtual JSONNode this[string key] => JSONData.Missing();
 
         public virtual void Add(string key, JSONNode item) { }
         public void Add(JSONNode item) => Add(null, item);
 
         public int AsInt => (int)AsDouble;
-        public float AsFloat => (float)AsDouble;
         public double AsDouble => double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0;
         public bool AsBool => bool.TryParse(Value, out var b) ? b : AsDouble != 0;
         // A node that is not an array or object reads as an empty one, as a missing part would.
@@ -90,16 +87,10 @@ namespace SimpleJSON
     {
         internal enum Kind { String, Literal, Null, Missing }
 
-        Kind kind;
-        string value;
+        readonly Kind kind;
+        readonly string value;
 
         public JSONData(string value) : this(value, value == null ? Kind.Null : Kind.String) { }
-
-        public JSONData(double value) : this(value.ToString("R", CultureInfo.InvariantCulture), Kind.Literal) { }
-
-        public JSONData(int value) : this(value.ToString(CultureInfo.InvariantCulture), Kind.Literal) { }
-
-        public JSONData(bool value) : this(value ? "true" : "false", Kind.Literal) { }
 
         internal JSONData(string value, Kind kind)
         {
@@ -110,15 +101,7 @@ namespace SimpleJSON
         internal static JSONData Missing() => new JSONData(null, Kind.Missing);
 
         // A JSON null reads as "null"; a missing key as "".
-        public override string Value
-        {
-            get => kind == Kind.Null ? "null" : value ?? string.Empty;
-            set
-            {
-                this.value = value;
-                kind = value == null ? Kind.Null : Kind.String;
-            }
-        }
+        public override string Value => kind == Kind.Null ? "null" : value ?? string.Empty;
 
         internal override void Write(StringBuilder sb)
         {
@@ -136,24 +119,6 @@ namespace SimpleJSON
     public class JSONArray : JSONNode, IEnumerable<JSONNode>
     {
         readonly List<JSONNode> items = new List<JSONNode>();
-
-        public override int Count => items.Count;
-
-        public override JSONNode this[int index]
-        {
-            get => index >= 0 && index < items.Count ? items[index] : JSONData.Missing();
-            set
-            {
-                if (index >= 0 && index < items.Count)
-                {
-                    items[index] = value;
-                }
-                else
-                {
-                    items.Add(value);
-                }
-            }
-        }
 
         public override void Add(string key, JSONNode item) => items.Add(item ?? new JSONData(null));
 
@@ -176,39 +141,15 @@ namespace SimpleJSON
         }
     }
 
-    public class JSONClass : JSONNode, IEnumerable<KeyValuePair<string, JSONNode>>
+    public class JSONClass : JSONNode
     {
         readonly OrderedDictionary<string, JSONNode> items = new OrderedDictionary<string, JSONNode>();
 
-        public override int Count => items.Count;
-
-        public override JSONNode this[string key]
-        {
-            get => key != null && items.TryGetValue(key, out var node) ? node : JSONData.Missing();
-            set => Add(key, value);
-        }
-
-        public override JSONNode this[int index]
-        {
-            get => index >= 0 && index < items.Count ? items.GetAt(index).Value : JSONData.Missing();
-            set
-            {
-                if (index >= 0 && index < items.Count)
-                {
-                    items.SetAt(index, value);
-                }
-            }
-        }
+        public override JSONNode this[string key] => key != null && items.TryGetValue(key, out var node) ? node : JSONData.Missing();
 
         public override void Add(string key, JSONNode item) => items[key ?? Guid.NewGuid().ToString()] = item ?? new JSONData(null);
 
         public bool TryGetValue(string key, out JSONNode node) => items.TryGetValue(key, out node);
-
-        public IEnumerable<string> Keys => items.Keys;
-
-        public IEnumerator<KeyValuePair<string, JSONNode>> GetEnumerator() => items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         internal override void Write(StringBuilder sb)
         {

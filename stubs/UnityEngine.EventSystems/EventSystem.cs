@@ -4,13 +4,8 @@ using UnityEngine;
 
 namespace UnityEngine.EventSystems
 {
-    public class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive() { return isActiveAndEnabled; }
-    }
-
-    // Keeps the selected object; current is the last one set, else the first live one found.
-    public class EventSystem : UIBehaviour
+    // Keeps the selected object; current is the first live one found, kept while it lives.
+    public class EventSystem : MonoBehaviour
     {
         private static EventSystem currentValue;
         private GameObject selected;
@@ -25,7 +20,6 @@ namespace UnityEngine.EventSystems
                 }
                 return currentValue;
             }
-            set { currentValue = value; }
         }
 
         public GameObject currentSelectedGameObject { get { return selected; } }
@@ -36,35 +30,14 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public abstract class AbstractEventData
+    public class BaseEventData
     {
-        protected bool m_Used;
-
-        public virtual bool used { get { return m_Used; } }
-        public virtual void Use() { m_Used = true; }
-        public virtual void Reset() { m_Used = false; }
-    }
-
-    public class BaseEventData : AbstractEventData
-    {
-        private readonly EventSystem eventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            this.eventSystem = eventSystem;
         }
 
-        public GameObject selectedObject
-        {
-            get { return eventSystem != null ? eventSystem.currentSelectedGameObject : null; }
-            set
-            {
-                if (eventSystem != null)
-                {
-                    eventSystem.SetSelectedGameObject(value);
-                }
-            }
-        }
+        // Nothing reads whether an event was used.
+        public void Use() { }
     }
 
     public class PointerEventData : BaseEventData
@@ -73,10 +46,8 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public int clickCount { get; set; }
     }
 }

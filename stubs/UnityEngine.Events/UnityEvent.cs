@@ -8,8 +8,6 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     // Listeners are plain delegates; Instantiate rebinds those whose target is inside the cloned hierarchy.
@@ -26,20 +24,14 @@ namespace UnityEngine.Events
             }
         }
 
-        protected void RemoveDelegate(Delegate d) => listeners.Remove(d);
-
-        // A copy, so listeners may add or remove listeners while the event runs.
+        // A copy, so listeners may add listeners while the event runs.
         protected Delegate[] Current() => listeners.ToArray();
-
-        public void RemoveAllListeners() => listeners.Clear();
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddDelegate(call);
-
-        public void RemoveListener(UnityAction call) => RemoveDelegate(call);
 
         public void Invoke()
         {
@@ -55,8 +47,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
 
-        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
-
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Current())
@@ -70,8 +60,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
-
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveDelegate(call);
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {

@@ -8,15 +8,7 @@ namespace UnityEngine
     {
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new()
-        {
-            return new T();
-        }
-    }
-
-    public class StateMachineBehaviour : ScriptableObject
+    public class StateMachineBehaviour : Object
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
@@ -25,21 +17,14 @@ namespace UnityEngine
         public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
-    // Remembers triggers, parameters and the played state; behaviours attached to a trigger or state
-    // name by the host get OnStateEnter when that trigger is set or that state is played.
+    // Remembers triggers; behaviours attached to a trigger or state name by the host get
+    // OnStateEnter when that trigger is set or that state is played.
     public class Animator : Behaviour
     {
         private Dictionary<string, List<StateMachineBehaviour>> behaviours = new Dictionary<string, List<StateMachineBehaviour>>();
         private HashSet<string> triggers = new HashSet<string>();
-        private Dictionary<string, float> floats = new Dictionary<string, float>();
-        private Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        private Dictionary<string, int> ints = new Dictionary<string, int>();
 
-        public float speed = 1f;
-
-        // Host hooks, read by tests.
-        public string LastTrigger { get; private set; }
-        public string PlayedState { get; private set; }
+        // Host hook, read by tests.
         public bool IsTriggerSet(string name) { return triggers.Contains(name); }
 
         // Host hook: attach a behaviour to a trigger or state name.
@@ -57,26 +42,15 @@ namespace UnityEngine
         public void SetTrigger(string name)
         {
             triggers.Add(name);
-            LastTrigger = name;
             Enter(name);
         }
 
-        public void ResetTrigger(string name) { triggers.Remove(name); }
-
         public void Play(string stateName)
         {
-            PlayedState = stateName;
             Enter(stateName);
         }
 
-        public void Play(string stateName, int layer) { Play(stateName); }
-
-        public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { float v; return floats.TryGetValue(name, out v) ? v : 0f; }
-        public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
-        public void SetInteger(string name, int value) { ints[name] = value; }
-        public int GetInteger(string name) { int v; return ints.TryGetValue(name, out v) ? v : 0; }
+        public void SetFloat(string name, float value) { }
 
         private void Enter(string name)
         {
@@ -104,9 +78,6 @@ namespace UnityEngine
             }
             behaviours = copy;
             triggers = new HashSet<string>(triggers);
-            floats = new Dictionary<string, float>(floats);
-            bools = new Dictionary<string, bool>(bools);
-            ints = new Dictionary<string, int>(ints);
         }
     }
 }

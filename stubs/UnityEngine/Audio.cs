@@ -1,14 +1,8 @@
 // Stand-in for the engine (UnityEngine): audio clips and sources that keep time (no sound), for running the game's scripts off the engine.
-using System;
-
 namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public AudioClip()
-        {
-        }
-
         // Host hook: a blank clip of the given length in seconds.
         public AudioClip(string name, float length)
         {
@@ -19,19 +13,10 @@ namespace UnityEngine
         public float length { get; private set; }
     }
 
-    public class AudioBehaviour : Behaviour
-    {
-    }
-
     // Plays by advancing its time each frame; stops when the time passes the clip's length.
-    public class AudioSource : AudioBehaviour
+    public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool loop;
-        public float volume = 1f;
-        public float pitch = 1f;
-        public bool mute;
-        public bool playOnAwake = true;
 
         private bool playing;
         private float timeValue;
@@ -41,7 +26,6 @@ namespace UnityEngine
         public float time
         {
             get { return timeValue; }
-            set { timeValue = Math.Max(0f, value); }
         }
 
         public void Play()
@@ -56,10 +40,6 @@ namespace UnityEngine
             timeValue = 0f;
         }
 
-        public void Pause() { playing = false; }
-
-        public void UnPause() { playing = true; }
-
         protected internal override void OnEngineFrame()
         {
             base.OnEngineFrame();
@@ -73,17 +53,9 @@ namespace UnityEngine
                 return;
             }
             timeValue += Time.unscaledDeltaTime;
-            float length = clip.length;
-            if (timeValue >= length)
+            if (timeValue >= clip.length)
             {
-                if (loop && length > 0f)
-                {
-                    timeValue %= length;
-                }
-                else
-                {
-                    Stop();
-                }
+                Stop();
             }
         }
     }

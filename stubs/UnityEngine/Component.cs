@@ -25,14 +25,6 @@ namespace UnityEngine
 
         public Transform transform => owner.transform;
 
-        public string tag
-        {
-            get => owner.tag;
-            set => owner.tag = value;
-        }
-
-        public bool CompareTag(string t) => owner.tag == t;
-
         // Called once a frame while the object is active in hierarchy (and, for behaviours, enabled), after Update and OnGUI.
         protected internal virtual void OnEngineFrame()
         {
@@ -45,27 +37,11 @@ namespace UnityEngine
 
         public T GetComponent<T>() => owner.GetComponent<T>();
 
-        public Component GetComponent(Type type) => owner.GetComponent(type);
-
-        public T[] GetComponents<T>() => owner.GetComponents<T>();
-
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
 
-        public T GetComponentInParent<T>(bool includeInactive = false) => owner.GetComponentInParent<T>(includeInactive);
-
-        public void SendMessage(string methodName) => owner.SendMessage(methodName);
-
-        public void SendMessage(string methodName, object value) => owner.SendMessage(methodName, value);
-
-        public void SendMessage(string methodName, SendMessageOptions options) => owner.SendMessage(methodName, options);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => owner.SendMessage(methodName, value, options);
-
-        public void BroadcastMessage(string methodName) => owner.BroadcastMessage(methodName);
-
-        public void BroadcastMessage(string methodName, object parameter) => owner.BroadcastMessage(methodName, parameter);
+        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
 
         public void BroadcastMessage(string methodName, SendMessageOptions options) => owner.BroadcastMessage(methodName, options);
 
@@ -111,37 +87,13 @@ namespace UnityEngine
             co.Advance();
             return co;
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this)
-            {
-                routine.done = true;
-            }
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine co in EngineHost.coroutines)
-            {
-                if (ReferenceEquals(co.owner, this))
-                {
-                    co.done = true;
-                }
-            }
-        }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
         private readonly IEnumerator routine;
         private object waitFor;
-        private Coroutine waiter;
         private int frame;
         internal bool done;
 
@@ -151,7 +103,7 @@ namespace UnityEngine
             this.routine = routine;
         }
 
-        // A yielded value waits a frame; a WWW, AsyncOperation or Coroutine waits until it is done.
+        // A yielded value waits a frame; a WWW waits until it is done.
         internal bool Ready
         {
             get
@@ -160,10 +112,7 @@ namespace UnityEngine
                 {
                     return false;
                 }
-                return waitFor is WWW w ? w.isDone
-                    : waitFor is AsyncOperation op ? op.isDone
-                    : waitFor is Coroutine co ? co.done
-                    : true;
+                return waitFor is WWW w ? w.isDone : true;
             }
         }
 
@@ -183,22 +132,9 @@ namespace UnityEngine
             if (!more)
             {
                 done = true;
-                // A coroutine waiting for this one goes on at once.
-                if (waiter != null && !waiter.done && waiter.waitFor == this)
-                {
-                    waiter.Advance();
-                }
                 return;
             }
             waitFor = routine.Current;
-            if (waitFor is IEnumerator nested)
-            {
-                waitFor = owner.StartCoroutine(nested);
-            }
-            if (waitFor is Coroutine child)
-            {
-                child.waiter = this;
-            }
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the engine (UnityEngine): the host's hooks and the frame loop (object lifetime, messages, coroutines, scenes), for running the game's scripts off the engine.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -18,7 +17,6 @@ namespace UnityEngine
         private static string[] buildList = new string[0];
         private static Action<string> builder;
         private static string pendingScene;
-        private static AsyncOperation pendingOperation;
 
         // Layer names by number (built-ins plus SetLayerName); LayerMask reads them.
         public static readonly string[] LayerNames = new string[32];
@@ -29,12 +27,6 @@ namespace UnityEngine
         public static bool QuitRequested { get; set; }
 
         public static string LastOpenedURL { get; set; }
-
-        // Live objects in creation order.
-        public static IReadOnlyList<GameObject> Objects => live;
-
-        // Other parts of the stand-ins may clear their own static state here.
-        internal static event Action Resetting;
 
         static EngineHost()
         {
@@ -61,7 +53,6 @@ namespace UnityEngine
             buildList = new string[0];
             builder = null;
             pendingScene = null;
-            pendingOperation = null;
             QuitRequested = false;
             LastOpenedURL = null;
             ResetLayers();
@@ -72,7 +63,6 @@ namespace UnityEngine
             Cursor.lockState = CursorLockMode.None;
             Screen.sleepTimeout = SleepTimeout.SystemSetting;
             PlayerPrefs.Unload();
-            Resetting?.Invoke();
         }
 
         private static void ResetLayers()
@@ -108,9 +98,11 @@ namespace UnityEngine
             }
         }
 
-        public static void Run(float seconds, float frame = 1f / 30f)
+        // Frames of 1/30 s.
+        public static void Run(float seconds)
         {
-            int steps = frame > 0f ? (int)Math.Ceiling(seconds / frame - 1e-4) : 0;
+            const float frame = 1f / 30f;
+            int steps = (int)Math.Ceiling(seconds / frame - 1e-4);
             for (int i = 0; i < steps; i++)
             {
                 Step(frame);
@@ -187,14 +179,8 @@ namespace UnityEngine
             if (pendingScene != null)
             {
                 string scene = pendingScene;
-                AsyncOperation op = pendingOperation;
                 pendingScene = null;
-                pendingOperation = null;
                 LoadScene(scene);
-                if (op != null)
-                {
-                    op.isDone = true;
-                }
             }
         }
 
@@ -229,7 +215,7 @@ namespace UnityEngine
             builder?.Invoke(name);
         }
 
-        internal static void RequestLoad(string name, AsyncOperation op)
+        internal static void RequestLoad(string name)
         {
             if (builder == null || Array.IndexOf(buildList, name) < 0)
             {
@@ -237,7 +223,6 @@ namespace UnityEngine
                 return;
             }
             pendingScene = name;
-            pendingOperation = op;
         }
 
         internal static string SceneAt(int index) => index >= 0 && index < buildList.Length ? buildList[index] : "#" + index;
@@ -401,11 +386,7 @@ namespace UnityEngine
             }
             try
             {
-                object result = m.Invoke(target, args);
-                if (name == "Start" && result is IEnumerator && target is MonoBehaviour)
-                {
-                    ((MonoBehaviour)target).StartCoroutine((IEnumerator)result);
-                }
+                m.Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {

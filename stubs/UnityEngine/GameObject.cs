@@ -18,10 +18,6 @@ namespace UnityEngine
         internal bool destroying;
         private Transform tr;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, typeof(Transform), false)
         {
         }
@@ -78,8 +74,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         // Creates a component without messages; the caller decides when Awake may run.
         internal Component CreateComponent(Type t)
         {
@@ -119,12 +113,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                if (ReferenceEquals(GetComponent(req.m_Type0), null))
                 {
-                    if (t != null && ReferenceEquals(GetComponent(t), null))
-                    {
-                        AddComponent(t);
-                    }
+                    AddComponent(req.m_Type0);
                 }
             }
             Component c = CreateComponent(componentType);
@@ -214,11 +205,11 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public T GetComponentInParent<T>(bool includeInactive = false)
+        public T GetComponentInParent<T>()
         {
             for (Transform t = tr; !ReferenceEquals(t, null); t = t.parentT)
             {
-                if (includeInactive || t.gameObject.activeInHierarchy)
+                if (t.gameObject.activeInHierarchy)
                 {
                     T found = t.gameObject.GetComponent<T>();
                     if (found != null)
@@ -230,17 +221,9 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName) => Deliver(methodName, null, false, SendMessageOptions.RequireReceiver, false);
-
         public void SendMessage(string methodName, object value) => Deliver(methodName, value, true, SendMessageOptions.RequireReceiver, false);
 
-        public void SendMessage(string methodName, SendMessageOptions options) => Deliver(methodName, null, false, options, false);
-
         public void SendMessage(string methodName, object value, SendMessageOptions options) => Deliver(methodName, value, true, options, false);
-
-        public void BroadcastMessage(string methodName) => Deliver(methodName, null, false, SendMessageOptions.RequireReceiver, true);
-
-        public void BroadcastMessage(string methodName, object parameter) => Deliver(methodName, parameter, true, SendMessageOptions.RequireReceiver, true);
 
         public void BroadcastMessage(string methodName, SendMessageOptions options) => Deliver(methodName, null, false, options, true);
 
@@ -303,8 +286,6 @@ namespace UnityEngine
             GameObject[] all = FindGameObjectsWithTag(tag);
             return all.Length > 0 ? all[0] : null;
         }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {

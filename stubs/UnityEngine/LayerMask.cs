@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         private int m_Mask;
 
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { LayerMask m = default(LayerMask); m.m_Mask = intVal; return m; }
 
@@ -30,34 +28,5 @@ namespace UnityEngine
             }
             return -1;
         }
-
-        public static string LayerToName(int layer)
-        {
-            string[] names = EngineHost.LayerNames;
-            if (layer < 0 || layer >= names.Length)
-            {
-                return "";
-            }
-            return names[layer] ?? "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            if (layerNames != null)
-            {
-                foreach (string n in layerNames)
-                {
-                    int layer = NameToLayer(n);
-                    if (layer >= 0)
-                    {
-                        mask |= 1 << layer;
-                    }
-                }
-            }
-            return mask;
-        }
-
-        public override string ToString() { return m_Mask.ToString(); }
     }
 }

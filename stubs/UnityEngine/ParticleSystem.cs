@@ -8,15 +8,11 @@ namespace UnityEngine
     {
         public struct Particle
         {
-            public Vector3 position;
             public Vector3 velocity;
-            public Color startColor;
-            public float remainingLifetime;
         }
 
         private Particle[] particles = new Particle[0];
         private int count;
-        private bool playing = true;
 
         public bool enableEmission = true;
         public Color startColor = Color.white;
@@ -25,33 +21,8 @@ namespace UnityEngine
         public float time { get; set; }
 
         public int particleCount { get { return count; } }
-        public bool isPlaying { get { return playing; } }
 
-        public void Play() { Play(true); }
-
-        public void Play(bool withChildren)
-        {
-            foreach (ParticleSystem ps in Targets(withChildren))
-            {
-                ps.playing = true;
-            }
-        }
-
-        public void Stop() { Stop(true); }
-
-        public void Stop(bool withChildren)
-        {
-            foreach (ParticleSystem ps in Targets(withChildren))
-            {
-                ps.playing = false;
-            }
-        }
-
-        public void Clear()
-        {
-            count = 0;
-            particles = new Particle[0];
-        }
+        public void Play() { }
 
         // Copies up to particles.Length held particles; returns how many were copied.
         public int GetParticles(Particle[] destination)
@@ -75,10 +46,6 @@ namespace UnityEngine
             }
             count = n;
         }
-
-        public void Simulate(float t) { Simulate(t, true, true); }
-
-        public void Simulate(float t, bool withChildren) { Simulate(t, withChildren, true); }
 
         public void Simulate(float t, bool withChildren, bool restart)
         {

@@ -7,9 +7,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger;
-
-        // The body on this object or its nearest parent that has one.
-        public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
     }
 
     public class CircleCollider2D : Collider2D
@@ -95,41 +92,9 @@ namespace UnityEngine
     // What the host hands to OnCollisionEnter2D/Exit2D.
     public class Collision2D
     {
-        private GameObject gameObjectValue;
-        private Transform transformValue;
-
         public Collider2D collider { get; set; }
         public Collider2D otherCollider { get; set; }
         public Rigidbody2D rigidbody { get; set; }
-        public Rigidbody2D otherRigidbody { get; set; }
         public Vector2 relativeVelocity { get; set; }
-
-        // The hit collider's object unless set.
-        public GameObject gameObject
-        {
-            get
-            {
-                if (gameObjectValue != null)
-                {
-                    return gameObjectValue;
-                }
-                return collider != null ? collider.gameObject : null;
-            }
-            set { gameObjectValue = value; }
-        }
-
-        public Transform transform
-        {
-            get
-            {
-                if (transformValue != null)
-                {
-                    return transformValue;
-                }
-                GameObject go = gameObject;
-                return go != null ? go.transform : null;
-            }
-            set { transformValue = value; }
-        }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
 
@@ -34,12 +33,8 @@ namespace UnityEngine
         }
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
-        public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0.9f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 
     public static class Application
@@ -65,18 +60,15 @@ namespace UnityEngine
         public static string loadedLevelName { get; internal set; } = string.Empty;
 
         // Loads happen at the end of the frame.
-        public static void LoadLevel(int index) => EngineHost.RequestLoad(EngineHost.SceneAt(index), null);
+        public static void LoadLevel(int index) => EngineHost.RequestLoad(EngineHost.SceneAt(index));
 
-        public static void LoadLevel(string name) => EngineHost.RequestLoad(name, null);
+        public static void LoadLevel(string name) => EngineHost.RequestLoad(name);
 
         public static AsyncOperation LoadLevelAsync(string name)
         {
-            AsyncOperation op = new AsyncOperation();
-            EngineHost.RequestLoad(name, op);
-            return op;
+            EngineHost.RequestLoad(name);
+            return new AsyncOperation();
         }
-
-        public static AsyncOperation LoadLevelAsync(int index) => LoadLevelAsync(EngineHost.SceneAt(index));
 
         public static void OpenURL(string url)
         {
@@ -93,7 +85,6 @@ namespace UnityEngine
         private sealed class Store
         {
             public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
             public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
         }
 
@@ -138,36 +129,19 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) => Set(Data.Ints, key, value);
 
-        public static void SetFloat(string key, float value) => Set(Data.Floats, key, value);
-
         public static void SetString(string key, string value) => Set(Data.Strings, key, value ?? string.Empty);
 
         public static int GetInt(string key, int defaultValue = 0) => Data.Ints.TryGetValue(key, out int v) ? v : defaultValue;
 
-        public static float GetFloat(string key, float defaultValue = 0f) => Data.Floats.TryGetValue(key, out float v) ? v : defaultValue;
-
         public static string GetString(string key, string defaultValue = "") => Data.Strings.TryGetValue(key, out string v) ? v : defaultValue;
-
-        public static bool HasKey(string key)
-        {
-            Store s = Data;
-            return s.Ints.ContainsKey(key) || s.Floats.ContainsKey(key) || s.Strings.ContainsKey(key);
-        }
 
         public static void DeleteKey(string key)
         {
             Store s = Data;
-            if (s.Ints.Remove(key) | s.Floats.Remove(key) | s.Strings.Remove(key))
+            if (s.Ints.Remove(key) | s.Strings.Remove(key))
             {
                 Save();
             }
-        }
-
-        public static void DeleteAll()
-        {
-            store = new Store();
-            storeFile = FilePath;
-            Save();
         }
 
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Data));
@@ -176,10 +150,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         private readonly byte[] data;
-
-        public TextAsset() : this(string.Empty)
-        {
-        }
 
         public TextAsset(string text) => data = Encoding.UTF8.GetBytes(text ?? string.Empty);
 
@@ -195,55 +165,31 @@ namespace UnityEngine
                 }
             }
         }
-
-        public byte[] bytes => (byte[])data.Clone();
-
-        public override string ToString() => text;
     }
 
     public static class Resources
     {
-        // Reads Resources/<path>.txt (or .bytes, .json, .xml) beside the program; null when missing.
+        // Reads Resources/<path>.txt beside the program; null when missing.
         public static T Load<T>(string path) where T : Object
         {
             if (!typeof(T).IsAssignableFrom(typeof(TextAsset)))
             {
                 return null;
             }
-            foreach (string ext in new[] { ".txt", ".bytes", ".json", ".xml" })
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
+            if (!File.Exists(file))
             {
-                string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ext);
-                if (File.Exists(file))
-                {
-                    TextAsset asset = new TextAsset(File.ReadAllBytes(file));
-                    asset.name = Path.GetFileName(path);
-                    return (T)(Object)asset;
-                }
+                return null;
             }
-            return null;
+            TextAsset asset = new TextAsset(File.ReadAllBytes(file));
+            asset.name = Path.GetFileName(path);
+            return (T)(Object)asset;
         }
-
-        public static Object Load(string path) => Load<Object>(path);
     }
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
         Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        UpArrow = 273,
-        DownArrow = 274,
-        RightArrow = 275,
-        LeftArrow = 276,
-        Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325,
     }
 
     public static class Input
@@ -258,9 +204,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1280;
-        public static int height { get; set; } = 720;
-        public static float dpi { get; set; } = 160f;
+        public static int width { get; } = 1280;
+        public static int height { get; } = 720;
+        public static float dpi { get; } = 160f;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 
@@ -274,7 +220,6 @@ namespace UnityEngine
     {
         None,
         Locked,
-        Confined,
     }
 
     public static class Cursor
@@ -285,11 +230,7 @@ namespace UnityEngine
 
     public enum SystemLanguage
     {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch,
-        English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic,
-        Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese,
-        Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish,
-        Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown,
+        English, French, Unknown,
     }
 
     public static class SystemInfo
@@ -304,6 +245,6 @@ namespace UnityEngine
 
         public static int GetQualityLevel() => level;
 
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = index;
+        public static void SetQualityLevel(int index) => level = index;
     }
 }

@@ -19,10 +19,5 @@ namespace UnityEngine
             }
             return min < max ? rng.Next(min, max) : rng.Next(max + 1, min + 1);
         }
-
-        // Both ends inclusive.
-        public static float Range(float min, float max) { return min + (max - min) * (float)rng.NextDouble(); }
-
-        public static float value { get { return (float)rng.NextDouble(); } }
     }
 }

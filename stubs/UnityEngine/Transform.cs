@@ -13,17 +13,9 @@ namespace UnityEngine
         {
         }
 
-        public Transform parent
-        {
-            get => parentT;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentT;
 
         public Transform root => ReferenceEquals(parentT, null) ? this : parentT.root;
-
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
@@ -102,11 +94,7 @@ namespace UnityEngine
 
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Vector3 localEulerAngles
-        {
-            get => localRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
+        public Vector3 localEulerAngles => localRotation.eulerAngles;
 
         private bool IsRoot => ReferenceEquals(parentT, null);
 
@@ -120,12 +108,6 @@ namespace UnityEngine
         {
             get => IsRoot ? localRotation : parentT.rotation * localRotation;
             set => localRotation = IsRoot ? value : Quaternion.Inverse(parentT.rotation) * value;
-        }
-
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
         }
 
         // Product of the scales up the hierarchy (rotation skew ignored).
@@ -143,8 +125,6 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
         // Moves along the object's own axes.
         public void Translate(float x, float y, float z) => position += rotation * new Vector3(x, y, z);
 
@@ -158,8 +138,6 @@ namespace UnityEngine
                 LookAt(target.position, worldUp);
             }
         }
-
-        public void LookAt(Transform target) => LookAt(target, Vector3.up);
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 namespace UnityEngine
 {
     // The request runs in the background; a coroutine yielding it resumes once isDone.
-    public class WWW : IDisposable
+    public class WWW
     {
         private static readonly HttpClient client = new HttpClient();
         private volatile bool done;
@@ -18,13 +18,11 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            this.url = url;
             Send(() => client.GetAsync(url));
         }
 
         public WWW(string url, WWWForm form)
         {
-            this.url = url;
             Send(() => client.PostAsync(url, form.Content()));
         }
 
@@ -54,24 +52,14 @@ namespace UnityEngine
             });
         }
 
-        public string url { get; private set; }
-
         public bool isDone => done;
-
-        public float progress => done ? 1f : 0f;
 
         // Null on success (2xx), else the status or the exception's message.
         public string error => done ? failure : null;
 
-        public byte[] bytes => done ? data : new byte[0];
-
         public string text => done ? Encoding.UTF8.GetString(data) : string.Empty;
 
         public static string EscapeURL(string s) => s == null ? null : Uri.EscapeDataString(s);
-
-        public void Dispose()
-        {
-        }
     }
 
     // Posted as multipart form data: text fields as string parts, binary data as file parts.
@@ -90,23 +78,9 @@ namespace UnityEngine
             parts.Add(new Part { name = fieldName, value = value ?? string.Empty });
         }
 
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
+        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
-            parts.Add(new Part { name = fieldName, data = contents ?? new byte[0], fileName = fileName ?? fieldName, mimeType = mimeType ?? "application/octet-stream" });
-        }
-
-        // The text fields, for stand-ins that take a form without sending it.
-        internal IEnumerable<KeyValuePair<string, string>> Fields
-        {
-            get
-            {
-                foreach (Part p in parts)
-                {
-                    yield return new KeyValuePair<string, string>(p.name, p.data == null ? p.value : Encoding.UTF8.GetString(p.data));
-                }
-            }
+            parts.Add(new Part { name = fieldName, data = contents ?? new byte[0], fileName = fileName ?? fieldName, mimeType = mimeType });
         }
 
         private static string Quote(string s) => "\"" + s.Replace("\"", "%22") + "\"";
