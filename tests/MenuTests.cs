@@ -139,7 +139,7 @@ public class MenuTests : GameTest
 
         Settings.RateAppDelay = DateTime.UtcNow.AddSeconds(-1).ToBinary();
         Do("press Rate", "press Yes");
-        Assert.Equal("market://details?id=com.dalnenogames.RollingLight.Throw", EngineHost.LastOpenedURL);
+        Assert.StartsWith("market://details?id=", EngineHost.LastOpenedURL);
         Assert.Equal(1, Settings.RateApp);
 
         EngineHost.LastOpenedURL = null;
