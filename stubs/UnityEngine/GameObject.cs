@@ -103,11 +103,6 @@ namespace UnityEngine
             }
             if (typeof(Transform).IsAssignableFrom(componentType))
             {
-                if (componentType == typeof(RectTransform) && !(tr is RectTransform))
-                {
-                    ReplaceTransform();
-                    return tr;
-                }
                 Debug.LogError("Can't add a second Transform to " + name);
                 return null;
             }
@@ -121,31 +116,6 @@ namespace UnityEngine
             Component c = CreateComponent(componentType);
             EngineHost.Refresh(this);
             return c;
-        }
-
-        private void ReplaceTransform()
-        {
-            Transform old = tr;
-            components.Remove(old);
-            RectTransform rt = (RectTransform)CreateComponent(typeof(RectTransform));
-            components.Remove(rt);
-            components.Insert(0, rt);
-            rt.localPosition = old.localPosition;
-            rt.localRotation = old.localRotation;
-            rt.localScale = old.localScale;
-            if (!ReferenceEquals(old.parentT, null))
-            {
-                List<Transform> siblings = old.parentT.children;
-                siblings[siblings.IndexOf(old)] = rt;
-                rt.parentT = old.parentT;
-            }
-            foreach (Transform child in old.children)
-            {
-                child.parentT = rt;
-                rt.children.Add(child);
-            }
-            old.destroyed = true;
-            tr = rt;
         }
 
         public T GetComponent<T>()
@@ -252,33 +222,17 @@ namespace UnityEngine
             }
         }
 
-        // Only objects active in hierarchy; a '/' in the name walks a path of names.
+        // The first object active in hierarchy with that name.
         public static GameObject Find(string name)
         {
-            string[] path = name.Split('/');
-            bool fromRoot = name.StartsWith("/", StringComparison.Ordinal);
             foreach (GameObject go in EngineHost.live)
             {
-                if (go.activeInHierarchy && MatchesPath(go, path, fromRoot))
+                if (go.activeInHierarchy && go.name == name)
                 {
                     return go;
                 }
             }
             return null;
-        }
-
-        private static bool MatchesPath(GameObject go, string[] path, bool fromRoot)
-        {
-            Transform t = go.tr;
-            int i = path.Length - 1;
-            for (; i >= 0 && path[i].Length > 0; i--, t = t.parentT)
-            {
-                if (ReferenceEquals(t, null) || t.gameObject.name != path[i])
-                {
-                    return false;
-                }
-            }
-            return !fromRoot || ReferenceEquals(t, null);
         }
 
         public static GameObject FindGameObjectWithTag(string tag)

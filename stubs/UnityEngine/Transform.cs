@@ -19,28 +19,17 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
-        // Direct children by name, active or not; "a/b" walks down.
+        // A direct child by name, active or not.
         public Transform Find(string childName)
         {
-            Transform t = this;
-            foreach (string part in childName.Split('/'))
+            foreach (Transform c in children)
             {
-                Transform next = null;
-                foreach (Transform c in t.children)
+                if (c.gameObject.name == childName)
                 {
-                    if (c.gameObject.name == part)
-                    {
-                        next = c;
-                        break;
-                    }
+                    return c;
                 }
-                if (ReferenceEquals(next, null))
-                {
-                    return null;
-                }
-                t = next;
             }
-            return t;
+            return null;
         }
 
         public void SetParent(Transform p, bool worldPositionStays = true)
