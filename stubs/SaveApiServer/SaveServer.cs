@@ -5,11 +5,13 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
+using Microsoft.AspNetCore.WebUtilities;
 
 namespace SaveApiServer
 {
@@ -119,13 +121,7 @@ namespace SaveApiServer
                 }
                 else if (request.HttpMethod == "POST")
                 {
-                    byte[] body;
-                    using (var ms = new MemoryStream())
-                    {
-                        request.InputStream.CopyTo(ms);
-                        body = ms.ToArray();
-                    }
-                    answer = Post(ReadForm(request.ContentType, body));
+                    answer = Post(ReadForm(request.ContentType, request.InputStream));
                 }
                 else
                 {
@@ -285,69 +281,22 @@ namespace SaveApiServer
         }
 
         // Form fields of a multipart/form-data body, as UTF-8 text.
-        static Dictionary<string, string> ReadForm(string contentType, byte[] body)
+        static Dictionary<string, string> ReadForm(string contentType, Stream body)
         {
             var form = new Dictionary<string, string>();
-            contentType = contentType ?? string.Empty;
-            string boundary = contentType.Split(';').Select(p => p.Trim())
-                .Where(p => p.StartsWith("boundary=", StringComparison.OrdinalIgnoreCase))
-                .Select(p => p.Substring(9).Trim('"')).FirstOrDefault();
+            string boundary = MediaTypeHeaderValue.Parse(contentType).Parameters
+                .FirstOrDefault(p => p.Name == "boundary")?.Value?.Trim('"');
             if (string.IsNullOrEmpty(boundary))
             {
                 throw new InvalidDataException("multipart body without boundary");
             }
-            byte[] delimiter = Encoding.ASCII.GetBytes("--" + boundary);
-            byte[] headerEnd = Encoding.ASCII.GetBytes("\r\n\r\n");
-            int at = IndexOf(body, delimiter, 0);
-            while (at >= 0)
+            var reader = new MultipartReader(boundary, body);
+            for (var section = reader.ReadNextSectionAsync().Result; section != null; section = reader.ReadNextSectionAsync().Result)
             {
-                int start = at + delimiter.Length;
-                if (start + 1 < body.Length && body[start] == '-' && body[start + 1] == '-')
-                {
-                    break;
-                }
-                int next = IndexOf(body, delimiter, start);
-                int headersEnd = IndexOf(body, headerEnd, start);
-                if (next < 0 || headersEnd < 0 || headersEnd > next)
-                {
-                    break;
-                }
-                string headers = Encoding.UTF8.GetString(body, start, headersEnd - start);
-                int dataStart = headersEnd + headerEnd.Length;
-                int dataEnd = next - 2; // the CRLF before the delimiter
-                string name = DispositionName(headers);
-                if (name != null && dataEnd >= dataStart)
-                {
-                    form[name] = Encoding.UTF8.GetString(body, dataStart, dataEnd - dataStart);
-                }
-                at = next;
+                string name = ContentDispositionHeaderValue.Parse(section.ContentDisposition).Name.Trim('"');
+                form[name] = new StreamReader(section.Body, Encoding.UTF8).ReadToEnd();
             }
             return form;
-        }
-
-        static string DispositionName(string headers)
-        {
-            foreach (var line in headers.Split("\r\n"))
-            {
-                if (!line.StartsWith("Content-Disposition:", StringComparison.OrdinalIgnoreCase))
-                {
-                    continue;
-                }
-                foreach (var part in line.Split(';').Select(p => p.Trim()))
-                {
-                    if (part.StartsWith("name=", StringComparison.OrdinalIgnoreCase))
-                    {
-                        return part.Substring(5).Trim('"');
-                    }
-                }
-            }
-            return null;
-        }
-
-        static int IndexOf(byte[] data, byte[] pattern, int from)
-        {
-            int i = data.AsSpan(from).IndexOf(pattern);
-            return i < 0 ? -1 : from + i;
         }
     }
 }
