@@ -1,11 +1,12 @@
-// Stand-in for SimpleJSON: a small JSON tree for the web save code; parsing and string escaping are System.Text.Json's.
+// Stand-in for SimpleJSON: a small JSON tree for the web save code; reading and writing JSON text are System.Text.Json's.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
+using System.Linq;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace SimpleJSON
 {
@@ -71,16 +72,9 @@ namespace SimpleJSON
 
         public static implicit operator JSONNode(string s) => new JSONData(s);
 
-        public override string ToString()
-        {
-            var sb = new StringBuilder();
-            Write(sb);
-            return sb.ToString();
-        }
+        public override string ToString() => ToJsonNode()?.ToJsonString(escaping) ?? "null";
 
-        internal abstract void Write(StringBuilder sb);
-
-        internal static void WriteString(StringBuilder sb, string s) => sb.Append(JsonSerializer.Serialize(s, escaping));
+        internal abstract JsonNode ToJsonNode();
     }
 
     public class JSONData : JSONNode
@@ -103,17 +97,8 @@ namespace SimpleJSON
         // A JSON null reads as "null"; a missing key as "".
         public override string Value => kind == Kind.Null ? "null" : value ?? string.Empty;
 
-        internal override void Write(StringBuilder sb)
-        {
-            if (kind == Kind.String)
-            {
-                WriteString(sb, value);
-            }
-            else
-            {
-                sb.Append(kind == Kind.Literal ? value : "null");
-            }
-        }
+        internal override JsonNode ToJsonNode() =>
+            kind == Kind.String ? JsonValue.Create(value) : kind == Kind.Literal ? JsonNode.Parse(value) : null;
     }
 
     public class JSONArray : JSONNode, IEnumerable<JSONNode>
@@ -126,19 +111,7 @@ namespace SimpleJSON
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        internal override void Write(StringBuilder sb)
-        {
-            sb.Append('[');
-            for (int i = 0; i < items.Count; i++)
-            {
-                if (i > 0)
-                {
-                    sb.Append(',');
-                }
-                items[i].Write(sb);
-            }
-            sb.Append(']');
-        }
+        internal override JsonNode ToJsonNode() => new JsonArray(items.Select(i => i.ToJsonNode()).ToArray());
     }
 
     public class JSONClass : JSONNode
@@ -151,22 +124,7 @@ namespace SimpleJSON
 
         public bool TryGetValue(string key, out JSONNode node) => items.TryGetValue(key, out node);
 
-        internal override void Write(StringBuilder sb)
-        {
-            sb.Append('{');
-            bool first = true;
-            foreach (var pair in items)
-            {
-                if (!first)
-                {
-                    sb.Append(',');
-                }
-                first = false;
-                WriteString(sb, pair.Key);
-                sb.Append(':');
-                pair.Value.Write(sb);
-            }
-            sb.Append('}');
-        }
+        internal override JsonNode ToJsonNode() =>
+            new JsonObject(items.Select(pair => KeyValuePair.Create(pair.Key, pair.Value.ToJsonNode())));
     }
 }
