@@ -120,11 +120,12 @@ namespace UnityEngine
             }
         }
 
+        // Held in memory until Save, as the engine does.
         private static void Set<T>(Dictionary<string, T> into, string key, T value)
         {
-            DeleteKey(key);
+            Data.Ints.Remove(key);
+            Data.Strings.Remove(key);
             into[key] = value;
-            Save();
         }
 
         public static void SetInt(string key, int value) => Set(Data.Ints, key, value);
@@ -134,15 +135,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => Data.Ints.TryGetValue(key, out int v) ? v : defaultValue;
 
         public static string GetString(string key, string defaultValue = "") => Data.Strings.TryGetValue(key, out string v) ? v : defaultValue;
-
-        public static void DeleteKey(string key)
-        {
-            Store s = Data;
-            if (s.Ints.Remove(key) | s.Strings.Remove(key))
-            {
-                Save();
-            }
-        }
 
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Data));
     }
