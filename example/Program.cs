@@ -79,8 +79,9 @@ internal static class Program
         }
         catch (Exception e)
         {
-            // As the engine does with a script's exception: log it and go on.
+            // As the engine does with a script's exception: log it, keep it and go on.
             Debug.LogException(e);
+            EngineHost.Exceptions.Add(e);
         }
         Run(seconds);
         if (ConsoleBase.ClickedLabel != null)
