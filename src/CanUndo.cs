@@ -23,7 +23,7 @@ public class CanUndo : MonoBehaviour
         {
             string format;
             format = GameController.GetTranslatedString("menu.pause.chargesUsed", "{0}/{1} remaining for this level");
-            sb.AppendFormat(format, _instance.ChargesUsed, GameController._instance.MaxChargesPerLevelEffective); sb.AppendLine();
+            sb.AppendFormat(format, Mathf.Max(0, _instance.AvailableUndos), GameController._instance.MaxChargesPerLevelEffective); sb.AppendLine();
             float extraCharges = GameController.GlobalData.RemainingExtraTime;
             if (extraCharges > 0)
             {

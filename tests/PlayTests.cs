@@ -201,7 +201,9 @@ public class PlayTests : GameTest
         Assert.True(HasAchievement("achievement_support_the_game"));
         Assert.InRange(Data.RemainingExtraTime, 890f, 900f);
         Assert.Single(SavedFile().watchedAdTimes);
-        Assert.Contains("remaining with extra charges", Do("throw 0 5", "press Pause"));
+        string pause = Do("throw 0 5", "press Pause");
+        Assert.Contains("6/10 remaining for this level", pause);
+        Assert.Contains("remaining with extra charges", pause);
         Do("press Resume");
 
         // Once the 15 minutes are over the offer comes back.
