@@ -629,6 +629,10 @@ public class GameController : MonoBehaviour
                     SocialLoginError("Google Play Games", null,
                         delegate (PromptResult r)
                         {
+                            if (r == PromptResult.Positive)
+                            {
+                                ActualPlayLogin();
+                            }
                         });
                 }
             });
@@ -691,6 +695,10 @@ public class GameController : MonoBehaviour
                     SocialLoginError("Facebook", GlobalData.FacebookErrorMessage,
                         delegate (PromptResult r)
                         {
+                            if (r == PromptResult.Positive)
+                            {
+                                ActualFacebookLogin();
+                            }
                         });
                 }
             });
@@ -715,6 +723,7 @@ public class GameController : MonoBehaviour
                             switch (result2)
                             {
                                 case PromptResult.Positive:
+                                    GlobalData.ForgetSaveData();
                                     BeginInitializeSocial();
                                     break;
 
@@ -899,6 +908,7 @@ public class GameController : MonoBehaviour
         {
             Debug.LogWarning("Facebook token detected, but online status mismatched, FIXING");
             GlobalData.facebookState = SocialApiState.Online;
+            GlobalData.ForgetSaveData();
             BeginLoadSaveData();
         }
 
@@ -1565,6 +1575,14 @@ public class GameController : MonoBehaviour
         }
 
         /// <summary>
+        /// Drops the cached save, so the next GetSaveData loads it again.
+        /// </summary>
+        public void ForgetSaveData()
+        {
+            saveData = null;
+        }
+
+        /// <summary>
         /// playTime is accumulated in unscaled seconds by AddElapsed, so time spent paused still
         /// counts.
         /// </summary>
@@ -2199,7 +2217,7 @@ public class GameController : MonoBehaviour
                         delegate (SaveDataManager.OperationResult result2, SaveData data)
                         {
                             Debug.LogFormat("Save data load returned {0}", result2);
-                            if (result2 == SaveDataManager.OperationResult.Succeeded)
+                            if (result2 == SaveDataManager.OperationResult.Succeeded && facebookState == SocialApiState.Online)
                             {
                                 Settings.SocialApiChoice = 2;
                             }

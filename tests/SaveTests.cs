@@ -159,6 +159,8 @@ public class LocalSaveTests : GameTest
         Assert.Contains("Error loading Save Game data", screen);
         Assert.Contains("[Try Again]", screen);
         Assert.Contains("[Create New Save]", screen);
+        // Try Again reads the file again, which is still damaged.
+        Assert.Contains("Error loading Save Game data", Do("press Try Again"));
         screen = Do("press Create New Save");
         Assert.Contains("[Play]", screen);
         Assert.Empty(Save.Levels);

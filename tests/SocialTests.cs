@@ -44,6 +44,11 @@ public class SocialLoginTests : OnlineTest
         Assert.Equal(State.Offline, Data.playGamesState);
         Assert.Equal(0, Settings.SocialApiChoice);
 
+        Assert.Contains("Do you want to link the local save to the Facebook account?", Do("press Facebook"));
+        Do("press Cancel Login");
+        Assert.Equal(State.Offline, Data.facebookState);
+        Assert.Equal(0, Settings.SocialApiChoice);
+
         Do("press Facebook", "press Link and Merge");
         Assert.Equal(State.Online, Data.facebookState);
         Assert.Equal(2, Settings.SocialApiChoice);
@@ -61,7 +66,7 @@ public class SocialLoginTests : OnlineTest
     }
 
     [Fact]
-    public void FailedLoginsPromptAndARestoredFacebookTokenGoesOnline()
+    public void FailedLoginsTryAgainAndARestoredFacebookTokenReloadsTheSave()
     {
         // Facebook was the choice of an earlier run; its sign-in at start is cancelled, silently.
         Settings.SocialApiChoice = 2;
@@ -69,21 +74,33 @@ public class SocialLoginTests : OnlineTest
         Assert.DoesNotContain("Error", Start());
         Assert.Equal(State.Offline, Data.facebookState);
 
+        PlayGamesPlatform.FailNextLogin = true;
+        string screen = Do("press Google");
+        Assert.Contains("Error connecting with Google Play Games", screen);
+        Assert.Equal(State.Offline, Data.playGamesState);
+        Do("press Try Again");
+        Assert.Equal(State.Online, Data.playGamesState);
+        Do("press Google", "press Log Out");
+
         FB.NextLoginResult = "Network down";
-        string screen = Do("press Facebook");
+        screen = Do("press Facebook");
         Assert.Contains("Error connecting with Facebook\n  Network down", screen);
         Assert.Contains("[Try Again]", screen);
         Do("press Cancel");
-
-        PlayGamesPlatform.FailNextLogin = true;
-        screen = Do("press Google");
-        Assert.Contains("Error connecting with Google Play Games", screen);
-        Assert.Equal(State.Offline, Data.playGamesState);
-        Do("press Cancel");
-
-        FB.LogInWithReadPermissions();
-        Assert.DoesNotContain("Error", Do("wait 1"));
+        Assert.Equal(State.Offline, Data.facebookState);
+        FB.NextLoginResult = "Network down";
+        Do("press Facebook", "press Try Again", "press Link and Merge");
         Assert.Equal(State.Online, Data.facebookState);
+
+        // The token stays while the state is left offline: the save is loaded again, with the web save.
+        Saves.Write(DataDir, Saves.New("W0L1", Saves.Level("W0L1", 1)));
+        Server.Store(FB.TestUserId, null, "{\"levels\":[{\"levelId\":\"W0L3\",\"score\":\"250\",\"stars\":\"2\","
+            + "\"hasGoldStar\":\"false\",\"starsGold\":\"0\",\"changeCount\":\"4\"}]}");
+        Data.facebookState = State.Offline;
+        Assert.Contains("Do you want to link the local save to the Facebook account?", Do("wait 1"));
+        Do("press Link and Merge");
+        Assert.Equal(State.Online, Data.facebookState);
+        Assert.Equal(new[] { "W0L1", "W0L3" }, Save.Levels.Select(l => l.levelName).OrderBy(n => n));
     }
 }
 
