@@ -71,11 +71,5 @@ namespace UnityEngine
             }
             return list;
         }
-
-        protected internal override void OnCloned(Component original)
-        {
-            base.OnCloned(original);
-            particles = (Particle[])particles.Clone();
-        }
     }
 }

@@ -65,17 +65,6 @@ namespace UnityEngine
             }
             paths[index] = (Vector2[])points.Clone();
         }
-
-        protected internal override void OnCloned(Component original)
-        {
-            base.OnCloned(original);
-            List<Vector2[]> copy = new List<Vector2[]>();
-            foreach (Vector2[] p in paths)
-            {
-                copy.Add((Vector2[])p.Clone());
-            }
-            paths = copy;
-        }
     }
 
     public class Rigidbody2D : Component

@@ -141,7 +141,6 @@ namespace UnityEngine
         protected internal override void OnCloned(Component original)
         {
             base.OnCloned(original);
-            shared = (Material[])shared.Clone();
             instanced = false;
         }
     }
