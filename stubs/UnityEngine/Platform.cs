@@ -79,7 +79,7 @@ namespace UnityEngine
         public static void Quit() => EngineHost.QuitRequested = true;
     }
 
-    // Kept in PlayerPrefs.txt (JSON) in persistentDataPath; every change is written at once.
+    // Kept in PlayerPrefs.txt (JSON) in persistentDataPath, written by Save.
     public static class PlayerPrefs
     {
         private sealed class Store
