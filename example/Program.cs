@@ -80,8 +80,7 @@ internal static class Program
         catch (Exception e)
         {
             // As the engine does with a script's exception: log it, keep it and go on.
-            Debug.LogException(e);
-            EngineHost.Exceptions.Add(e);
+            EngineHost.Report(e);
         }
         Run(seconds);
         if (ConsoleBase.ClickedLabel != null)

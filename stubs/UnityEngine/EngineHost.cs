@@ -421,10 +421,11 @@ namespace UnityEngine
             return found;
         }
 
-        internal static void Report(Exception e)
+        // Host hook too: an exception from a script, kept in Exceptions and logged.
+        public static void Report(Exception e)
         {
             Exceptions.Add(e);
-            Console.WriteLine("Exception: " + e);
+            Debug.LogException(e);
         }
     }
 }
