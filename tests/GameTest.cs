@@ -23,18 +23,9 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         Directory.CreateDirectory(DataDir);
-        EngineHost.Reset();
+        NewProcess();
         Application.persistentDataPath = DataDir;
         Application.systemLanguage = SystemLanguage.English;
-        SetStatic(typeof(GameController), "_globalData", null);
-        GameController._instance = null;
-        GameController.PendingAsyncOperations.Clear();
-        GameController.currentGameSpeed = 1f;
-        GameController.expectedTimeScale = 1f;
-        SetStatic(typeof(MusicManager), "initialized", false);
-        Array.Clear((int[])typeof(MusicManager).GetField("RecentTracks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
-        MusicManager._instance = null;
-        LevelManager._instance = null;
         FB.ResetForTests();
         PlayGamesPlatform.ResetForTests();
         Advertisement.ResetForTests();
@@ -55,6 +46,21 @@ public abstract class GameTest : IDisposable
         {
         }
         Assert.Empty(errors);
+    }
+
+    // What a new process of the program starts without: the engine's objects and the game's static state.
+    static void NewProcess()
+    {
+        EngineHost.Reset();
+        SetStatic(typeof(GameController), "_globalData", null);
+        GameController._instance = null;
+        GameController.PendingAsyncOperations.Clear();
+        GameController.currentGameSpeed = 1f;
+        GameController.expectedTimeScale = 1f;
+        SetStatic(typeof(MusicManager), "initialized", false);
+        Array.Clear((int[])typeof(MusicManager).GetField("RecentTracks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+        MusicManager._instance = null;
+        LevelManager._instance = null;
     }
 
     static void SetStatic(Type type, string field, object value)
@@ -100,6 +106,14 @@ public abstract class GameTest : IDisposable
         screen.GetStringBuilder().Clear();
         Program.Print();
         return screen.ToString();
+    }
+
+    /// <summary>The program's next run on the same data folder.</summary>
+    protected string NextRun()
+    {
+        Assert.Empty(EngineHost.Exceptions);
+        NewProcess();
+        return Start();
     }
 
     /// <summary>Start-up on a fresh folder, answered "Play Offline".</summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,18 +13,6 @@ public class MusicTests : GameTest
     string WaitForNextTrack(float extra = 0.5f)
     {
         return Do("wait " + (Music.Source.clip.length - Music.Source.time + extra).ToString(CultureInfo.InvariantCulture));
-    }
-
-    // The process ends and starts again on the same data folder.
-    void Restart()
-    {
-        Assert.Empty(EngineHost.Exceptions);
-        EngineHost.Reset();
-        GameController._instance = null;
-        MusicManager._instance = null;
-        typeof(GameController).GetField("_globalData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        typeof(MusicManager).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        Start();
     }
 
     [Fact]
@@ -55,7 +42,7 @@ public class MusicTests : GameTest
         Assert.True(Settings.MusicPaused);
         Assert.False(Music.Source.isPlaying);
 
-        Restart();
+        NextRun();
         Assert.NotSame(first, Music);
         Assert.True(Settings.MusicPaused);
         Assert.Null(Music.CurrentTrack);

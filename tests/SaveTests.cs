@@ -1,7 +1,6 @@
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Serialization;
 using UnityEngine;
 using Xunit;
@@ -102,15 +101,6 @@ public class LevelMapTests : GameTest
 public class LocalSaveTests : GameTest
 {
     string SaveFile => Path.Combine(DataDir, "SaveData.dat");
-
-    // The program's next run on the same data folder.
-    void NextRun()
-    {
-        Assert.Empty(EngineHost.Exceptions);
-        EngineHost.Reset();
-        typeof(GameController).GetField("_globalData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        Start();
-    }
 
     [Fact]
     public void WinWritesCompressedXmlThatTheNextRunReadsBack()
