@@ -11,6 +11,10 @@ using State = GameController.SocialApiState;
 /// <summary>Tests with the save server running on 127.0.0.1.</summary>
 public abstract class OnlineTest : GameTest
 {
+    // A web save holding W0L3 and 7 throws, as the server sends it.
+    protected const string WebSaveWithW0L3 = "{\"levels\":[{\"levelId\":\"W0L3\",\"score\":\"250\",\"stars\":\"2\","
+        + "\"hasGoldStar\":\"false\",\"starsGold\":\"0\",\"changeCount\":\"4\"}],\"stats\":[{\"name\":\"Throws\",\"count\":\"7\"}]}";
+
     protected readonly SaveServer Server = SaveServer.StartOnFreePort();
     readonly string apiUrl = WebSaveApi.ApiUrl;
 
@@ -94,8 +98,7 @@ public class SocialLoginTests : OnlineTest
 
         // The token stays while the state is left offline: the save is loaded again, with the web save.
         Saves.Write(DataDir, Saves.New("W0L1", Saves.Level("W0L1", 1)));
-        Server.Store(FB.TestUserId, null, "{\"levels\":[{\"levelId\":\"W0L3\",\"score\":\"250\",\"stars\":\"2\","
-            + "\"hasGoldStar\":\"false\",\"starsGold\":\"0\",\"changeCount\":\"4\"}]}");
+        Server.Store(FB.TestUserId, null, WebSaveWithW0L3);
         Data.facebookState = State.Offline;
         Assert.Contains("Do you want to link the local save to the Facebook account?", Do("wait 1"));
         Do("press Link and Merge");
@@ -115,8 +118,7 @@ public class CloudSaveTests : OnlineTest
         SaveData snapshot = Saves.New("W0L2", Saves.Level("W0L1", 3, 2, true), Saves.Level("W0L2", 1));
         snapshot.googlePlayId = PlayGamesPlatform.TestPlayerId;
         PlayGamesPlatform.AddSnapshot("Save1", Saves.Xml(snapshot));
-        Server.Store(null, PlayGamesPlatform.TestPlayerId, "{\"levels\":[{\"levelId\":\"W0L3\",\"score\":\"250\",\"stars\":\"2\","
-            + "\"hasGoldStar\":\"false\",\"starsGold\":\"0\",\"changeCount\":\"4\"}],\"stats\":[{\"name\":\"Throws\",\"count\":\"7\"}]}");
+        Server.Store(null, PlayGamesPlatform.TestPlayerId, WebSaveWithW0L3);
         StartOffline();
 
         string screen = Do("press Google");
