@@ -13,8 +13,9 @@ public class Breakable : MonoBehaviour
 	/// </summary>
 	void OnCollisionEnter2D(Collision2D collision)
 	{
-		// Uses the other body's rigidbody, so the object that hits must have one.
-		float force = collision.rigidbody.mass * collision.relativeVelocity.magnitude;
+		// Static scenery has no rigidbody, so then the mass is this object's own.
+		Rigidbody2D body = collision.rigidbody != null ? collision.rigidbody : GetComponent<Rigidbody2D>();
+		float force = body.mass * collision.relativeVelocity.magnitude;
 		if (force >= breakForce)
 		{
 			Debug.Log("TODO: activate broken pieces");

@@ -59,12 +59,12 @@ public class MusicManager : MonoBehaviour {
     {
         var count = tracks.Length;
         int trackIdx;
-        // Needs more than MaxRecentTracks tracks; with three or fewer every index eventually
-        // becomes recent and this loop never ends.
+        // Only the latest count - 1 entries (at most MaxRecentTracks) count as recent, so with
+        // three tracks or fewer one track is always free.
         do
         {
             trackIdx = UnityEngine.Random.Range(0, count);
-        } while (RecentTracks.Contains(trackIdx + 1));
+        } while (RecentTracks.Skip(MaxRecentTracks - Math.Min(MaxRecentTracks, count - 1)).Contains(trackIdx + 1));
         // Shifts the history left, dropping the oldest entry, then records the new track last.
         for (int i = 0; i < MaxRecentTracks - 1; ++i)
         {

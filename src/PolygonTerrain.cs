@@ -179,7 +179,7 @@ public partial class PolygonTerrain : MonoBehaviour {
             float nextDistance = distance + Vector2.Distance(current.Position, previous.Position);
             // With ScaleWidth, V spans 0 to 1 across the strip. For S = 0.1 and E = 0.4, innerV =
             // 0.25. Without it, V is the raw S or E.
-            float innerV = displacement.ScaleWidth ? (displacement.E > 0f ? displacement.S / displacement.E : 0f) : displacement.S;
+            float innerV = displacement.ScaleWidth ? (displacement.E != 0f ? displacement.S / displacement.E : 0f) : displacement.S;
             float outerV = displacement.ScaleWidth ? 1f : displacement.E;
             // The band between the outline and the inner line exists only when S is not zero.
             if (Mathf.Abs(displacement.S) > float.Epsilon) {
@@ -490,7 +490,9 @@ public partial class PolygonTerrain : MonoBehaviour {
       for (int i = 0; i < path.Length; i++) {
         Vector2 toNext = WrapGet(path, i + 1) - WrapGet(path, i);
         Vector2 toAfterNext = WrapGet(path, i + 2) - WrapGet(path, i);
-        angleSum += Vector2.Angle(toNext, toAfterNext);
+        // Signed, so a counterclockwise path sums negative and is reversed: strips expect the
+        // clockwise winding, whose upper edges run to the right.
+        angleSum += Vector2.SignedAngle(toAfterNext, toNext);
       }
       if (angleSum < 0f) {
         for (int i = 0; i < count; i++) {

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -17,6 +18,10 @@ public class LevelPieceTests : GameTest
 
         Assert.DoesNotContain("Wall is gone", Do("touch Wall"));
         Assert.Contains("Wall is gone", Do("throw 0 4", "touch Wall"));
+        // A moving breakable that hits static scenery, which has no rigidbody, breaks by its own mass.
+        Breakable vase = new GameObject("Vase", typeof(Rigidbody2D)).AddComponent<Breakable>();
+        vase.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D { relativeVelocity = new Vector2(0, 12) });
+        Assert.False(vase.gameObject.activeSelf);
 
         Collider2D left = null;
         Find("KillZone").GetComponent<TriggerEvents>().onTriggerExit2D.AddListener(c => left = c);
@@ -196,6 +201,17 @@ public class TerrainTests : GameTest
         Assert.Equal(4, ground.Polygon.VertexCount);
         Assert.Equal(4, Area(ground, 0), 3);
         Assert.Equal(4, collider.GetPath(0).Length);
+
+        // Wound counterclockwise, it is reversed, so the strip lies under the top edge. With
+        // ScaleWidth, V runs from S / E = 0.25 to 1 across the strip.
+        collider.SetPath(0, new[] { new Vector2(-1, 1), new Vector2(-1, -1), new Vector2(1, -1), new Vector2(1, 1) });
+        ground.Polygon.ImportFromCollider(collider);
+        ground.Displacements = new[] { new PolygonTerrain.Displacement(-0.1f, -0.4f, -0.01f, true, true) };
+        EngineHost.Step(0.1f);
+        Mesh mesh = ground.GetComponent<MeshFilter>().sharedMesh;
+        Assert.All(mesh.GetTriangles(1), i => Assert.InRange(mesh.vertices[i].y, 0.5f, 1f));
+        Assert.Equal(0.8f, Area(ground, 1), 3);
+        Assert.Contains(0.25f, mesh.uv.Select(uv => uv.y));
     }
 
     [Fact]
@@ -289,7 +305,11 @@ public class RenderSetupTests : GameTest
         sane.saneCamera = main;
         sane.SanitizeAspectRatio = false;
 
+        // A centred panel at (320, 180) on a canvas scaled by 2: its screen rect is centred on (640, 360).
         RectTransform ui = (RectTransform)new GameObject("Panel", typeof(RectTransform)).transform;
+        ui.SetParent(new GameObject("UICanvas").transform);
+        ui.parent.localScale = new Vector3(2, 2, 1);
+        ui.localPosition = new Vector3(320, 180, 0);
         ui.sizeDelta = new Vector2(400, 300);
         Camera fit = new GameObject("Fit").AddComponent<Camera>();
         fit.gameObject.AddComponent<ViewportFromUISize>().referenceUI = ui;
@@ -303,14 +323,14 @@ public class RenderSetupTests : GameTest
 
         EngineHost.Step(0.1f);
         Assert.Equal(new[] { 40f, 3f, 1280f / 720 }, new[] { copy.fieldOfView, copy.orthographicSize, copy.aspect });
-        Assert.Equal(new Rect(-200, -150, 400, 300), fit.pixelRect);
+        Assert.Equal(new Rect(240, 60, 800, 600), fit.pixelRect);
         // Pixel y counts from the bottom, so the bottom margin places the rect.
         Assert.Equal(new Rect(30, 45, 1280 - 90, 720 - 60), inner.pixelRect);
 
         ui.sizeDelta = new Vector2(200, 100);
         main.fieldOfView = 50;
         EngineHost.Step(0.1f);
-        Assert.Equal(new Rect(-100, -50, 200, 100), fit.pixelRect);
+        Assert.Equal(new Rect(440, 260, 400, 200), fit.pixelRect);
         Assert.Equal(50, copy.fieldOfView);
         Assert.Equal(30, inner.pixelRect.x);
     }

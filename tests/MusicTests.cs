@@ -65,6 +65,15 @@ public class MusicTests : GameTest
             Assert.DoesNotContain(Music.CurrentTrack, played.Skip(played.Count - 3));
             played.Add(Music.CurrentTrack);
         }
+
+        // With three tracks, the one played longest ago comes round again.
+        Music.tracks = Music.tracks.Take(3).ToArray();
+        for (int i = 0; i < 4; i++)
+        {
+            WaitForNextTrack();
+            Assert.DoesNotContain(Music.CurrentTrack, played.Skip(played.Count - 2));
+            played.Add(Music.CurrentTrack);
+        }
     }
 
     [Fact]

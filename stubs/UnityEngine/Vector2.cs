@@ -37,6 +37,12 @@ namespace UnityEngine
             return (float)(Math.Acos(cos) * 180.0 / Math.PI);
         }
 
+        // Angle in degrees, positive when the turn from 'from' to 'to' is counterclockwise.
+        public static float SignedAngle(Vector2 from, Vector2 to)
+        {
+            return from.x * to.y - from.y * to.x < 0f ? -Angle(from, to) : Angle(from, to);
+        }
+
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
         public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
