@@ -1421,7 +1421,7 @@ public class GameController : MonoBehaviour
 
     public void GetStringTranslated(Text control, string id, string[] args)
     {
-        control.text = string.Format(id, args);
+        control.text = string.Format(GetTranslatedString(id, id), args);
     }
 
     public void ActivatePiece(PieceOfLight piece)
@@ -1804,11 +1804,13 @@ public class GameController : MonoBehaviour
             else if (r3 == SaveDataManager.OperationResult.NothingToLoad)
             {
                 Debug.Log("Nothing to load");
+                SaveData fresh = new SaveData(true);
+                saveData = fresh;
                 PendingAsyncOperations.Enqueue(
                     new Action(
                         delegate
                         {
-                            callback(SaveDataManager.OperationResult.Succeeded, new SaveData(true));
+                            callback(SaveDataManager.OperationResult.Succeeded, fresh);
                         }));
 
                 return;
@@ -2038,9 +2040,7 @@ public class GameController : MonoBehaviour
                         {
                             playGamesState = SocialApiState.Offline;
                             PlayGamesPlatform.Instance.SignOut();
-                            // This sets choice 1 on failure here, while the fresh-authentication
-                            // path below resets to 0.
-                            Settings.SocialApiChoice = 1;
+                            Settings.SocialApiChoice = 0;
                         }
                         callback(result);
                     });

@@ -374,10 +374,8 @@ public class SaveData {
 				achievements.Remove(webAchievement.name);
 
 				// Record highest value
-				if (webAchievement.unlockDate < localAchievement.unlockDate) {
-					// The later date is written to the web object, not the local one, so the local
-					// unlockDate only changes when the web achievement is the one added.
-					webAchievement.unlockDate = localAchievement.unlockDate;
+				if (localAchievement.unlockDate < webAchievement.unlockDate) {
+					localAchievement.unlockDate = webAchievement.unlockDate;
 				}
 
 				if (localAchievement.seenInWeb != webAchievement.seenInWeb) {
@@ -450,6 +448,8 @@ public abstract class SaveDataManager {
 	}
 
 	public class PlayDataManager : SaveDataManager {
+		int mergedSnapshots;
+
 		public override void LoadSave(Action<OperationResult, SaveData> callback) {
 			var saveClient = PlayGamesPlatform.Instance.SavedGame;
 			saveClient.FetchAllSavedGames(DataSource.ReadCacheOrNetwork, (status, list) => {
@@ -462,10 +462,9 @@ public abstract class SaveDataManager {
 				// Every snapshot is folded into one fresh save one after another. A snapshot that
 				// fails to load or parse is skipped, and the outcome is still Succeeded.
 				LoadNextSave(list, 0, mergeSave, (r, d) => {
-					// Keep track of snapshots that we loaded in
-					if (r != OperationResult.Failed) {
-						// This is only reached once every snapshot has been tried, so it records
-						// the id even if some snapshots were skipped.
+					// Keep track of snapshots that we loaded in. The id is recorded only when every
+					// snapshot was merged, so skipped ones are fetched again next time.
+					if (r != OperationResult.Failed && mergedSnapshots == list.Count) {
 						Settings.LastLoadedPlayID = GameController.GlobalData.GetPlayGamesId();
 					}
 					
@@ -488,6 +487,7 @@ public abstract class SaveDataManager {
 					var otherSave = ParseSaveData(data2);
 					if (otherSave != null) {
 						save.MergeWith(otherSave);
+						mergedSnapshots++;
 					}
 				}
 
@@ -598,14 +598,17 @@ public abstract class SaveDataManager {
 						ms.Write(bytes, 0, len);
 						stream.BeginRead(bytes, 0, bytes.Length, ContinueReading, this);
 					} else {
+						stream.Dispose();
 						callback(SaveDataManager.OperationResult.Succeeded, ms.ToArray());
 						ms.Dispose();
 					}
 				} catch (IOException ex) {
+					stream.Dispose();
 					lastException = ex;
 					Debug.Log("Failed to load save data: " + ex.Message);
 					callback(SaveDataManager.OperationResult.Failed, null);
 				} catch (System.IO.IsolatedStorage.IsolatedStorageException ex) {
+					stream.Dispose();
 					lastException = ex;
 					Debug.Log("Failed to load save data: " + ex.Message);
 					callback(SaveDataManager.OperationResult.Failed, null);
@@ -645,10 +648,12 @@ public abstract class SaveDataManager {
 					stream.Dispose();
 					callback(SaveDataManager.OperationResult.Succeeded);
 				} catch (IOException ex) {
+					stream.Dispose();
 					lastException = ex;
 					Debug.Log("Failed to write save data: " + ex.Message);
 					callback(SaveDataManager.OperationResult.Failed);
 				} catch (System.IO.IsolatedStorage.IsolatedStorageException ex) {
+					stream.Dispose();
 					lastException = ex;
 					Debug.Log("Failed to write save data: " + ex.Message);
 					callback(SaveDataManager.OperationResult.Failed);

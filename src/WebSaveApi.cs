@@ -201,7 +201,7 @@ public class WebSaveApi
 				if (saveData.extraTimeLimit >= DateTime.UtcNow)
 						jsonObject.Add ("extraTimeLimit", saveData.extraTimeLimit.ToBinary().ToString(CultureInfo.InvariantCulture));
 
-				jsonObject.Add ("playTime", saveData.playTime.ToString ("#0.0000"));
+				jsonObject.Add ("playTime", saveData.playTime.ToString ("#0.0000", CultureInfo.InvariantCulture));
 
 				JSONArray levelsArray = new JSONArray ();
 				foreach (var level in saveData.Levels) {
@@ -250,6 +250,11 @@ public class WebSaveApi
 				jsonObject.Add ("achievements", achvsArray);
 
 				string jsonText = jsonObject.ToString ();
+
+				// What is sent now; changes made while the request is in flight stay unsynced.
+				var sentLevels = saveData.Levels.ToDictionary (l => l, l => l.changeCount);
+				var sentStats = saveData.Statistics.ToDictionary (s => s, s => s.count);
+				var sentAchievements = saveData.Achievements.ToList ();
 
 				byte[] hashInput;
 				using (MemoryStream str = new MemoryStream ()) {
@@ -314,15 +319,15 @@ public class WebSaveApi
 				}
 		
 				// Update web counts
-				foreach (var level in saveData.Levels) {
-						level.changeCountWeb = level.changeCount;
+				foreach (var level in sentLevels) {
+						level.Key.changeCountWeb = level.Value;
 				}
 		
-				foreach (var stat in saveData.Statistics) {
-						stat.countWeb = stat.count;
+				foreach (var stat in sentStats) {
+						stat.Key.countWeb = stat.Value;
 				}
 		
-				foreach (var achv in saveData.Achievements) {
+				foreach (var achv in sentAchievements) {
 						achv.seenInWeb = true;
 				}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Facebook.Unity;
 using GooglePlayGames;
@@ -118,6 +119,7 @@ public class CloudSaveTests : OnlineTest
         SaveData snapshot = Saves.New("W0L2", Saves.Level("W0L1", 3, 2, true), Saves.Level("W0L2", 1));
         snapshot.googlePlayId = PlayGamesPlatform.TestPlayerId;
         PlayGamesPlatform.AddSnapshot("Save1", Saves.Xml(snapshot));
+        PlayGamesPlatform.AddSnapshot("Damaged", new byte[] { 1, 2, 3 });
         Server.Store(null, PlayGamesPlatform.TestPlayerId, WebSaveWithW0L3);
         StartOffline();
 
@@ -134,6 +136,8 @@ public class CloudSaveTests : OnlineTest
         string uploaded = Server.Lookup(null, "g1000");
         Assert.Contains("{\"levelId\":\"W0L1\",\"hasGoldStar\":\"true\",\"score\":\"300\",\"stars\":\"3\"", uploaded);
         Assert.Contains("\"levelId\":\"W0L2\"", uploaded);
+        // A snapshot was skipped, so the snapshots are not marked as loaded for this player.
+        Assert.Equal("", Settings.LastLoadedPlayID);
     }
 
     [Fact]
@@ -161,6 +165,32 @@ public class CloudSaveTests : OnlineTest
         Assert.Equal("W0L2", Save.lastPlayedLevel);
         Assert.Equal("W0L2", Save.Levels.Single().levelName);
         Assert.Contains("\"playTime\"", Server.Lookup(FB.TestUserId, null));
+
+        // Play time goes up with a point where the decimal separator is a comma, and a change made
+        // while the upload is in flight stays unsynced.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            Save.playTime = 1.5;
+            Save.IncrementStatistic("Throws", 2);
+            bool sent = false;
+            new WebSaveApi().UpdateSaveData(FB.TestUserId, null, Save, r => sent = true);
+            Save.IncrementStatistic("Throws", 1);
+            for (int i = 0; i < 500 && !sent; i++)
+            {
+                System.Threading.Thread.Sleep(10);
+                EngineHost.Step(0.1f);
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Contains("\"playTime\":\"1.5000\"", Server.Lookup(FB.TestUserId, null));
+        Assert.Equal(2, Save.Statistics.Single(s => s.name == "Throws").countWeb);
     }
 
     [Fact]
