@@ -170,6 +170,7 @@ public class PieceOfLight : MonoBehaviour {
 			player = (CircleCollider2D)other;
 			approaching = true;
 			speed = 0;
+			approached = 0;
             if (isEndStar)
             {
                 FindObjectOfType<DemoGameController>().StopBall();
@@ -187,7 +188,6 @@ public class PieceOfLight : MonoBehaviour {
                         particles[i] = particle;
                     }
                     EndPieceDarkness.SetParticles(particles, particles.Length);
-                    approached = 0;
                 }
             }
 		}
