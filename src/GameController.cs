@@ -319,8 +319,7 @@ public class GameController : MonoBehaviour
     public void EndPrompt(PromptResult r)
     {
         var callback = promptCallbacks.Pop();
-        GameObject o = PopMenu2();
-        Destroy(o);
+        Destroy(PopTopMenu());
         callback(r);
     }
 
@@ -410,25 +409,25 @@ public class GameController : MonoBehaviour
             currentLanguage = Application.systemLanguage;
         }
 
-        TextAsset defaultLangFile = Resources.Load<TextAsset>("Lang/English");
+        TextAsset langFile = Resources.Load<TextAsset>("Lang/English");
         // If the English file is missing, no translations load. TranslationInitialized stays
         // false, and every lookup returns the built-in default text.
-        if (defaultLangFile == null)
+        if (langFile == null)
         {
             return;
         }
-        IDictionary<string, string> mergedEn = ParseTranslationStrings(defaultLangFile.text);
+        IDictionary<string, string> mergedEn = ParseTranslationStrings(langFile.text);
         GlobalData.InitializeTranslations(mergedEn);
 
         if (currentLanguage != SystemLanguage.English)
         {
-            defaultLangFile = Resources.Load<TextAsset>(string.Format("Lang/{0}", currentLanguage));
-            if (defaultLangFile == null)
+            langFile = Resources.Load<TextAsset>(string.Format("Lang/{0}", currentLanguage));
+            if (langFile == null)
             {
                 return;
             }
-            IDictionary<string, string> addendumPt = ParseTranslationStrings(defaultLangFile.text);
-            GlobalData.AppendTranslations(addendumPt);
+            IDictionary<string, string> addendum = ParseTranslationStrings(langFile.text);
+            GlobalData.AppendTranslations(addendum);
         }
     }
 
@@ -457,11 +456,11 @@ public class GameController : MonoBehaviour
                 string key = item.Substring(0, idx);
                 string value = item.Substring(idx + 1);
 
-                string alter;
-                if (mergedTranslations.TryGetValue(key, out alter))
+                string existing;
+                if (mergedTranslations.TryGetValue(key, out existing))
                 {
-                    alter += Environment.NewLine + value;
-                    mergedTranslations[key] = alter;
+                    existing += Environment.NewLine + value;
+                    mergedTranslations[key] = existing;
                 }
                 else
                 {
@@ -521,9 +520,9 @@ public class GameController : MonoBehaviour
                 if (result == SocialApiState.Failed)
                 {
                     SocialConnectError("Google Play",
-                        delegate (PromptResult result2)
+                        delegate (PromptResult choice)
                         {
-                            if (result2 == PromptResult.Positive)
+                            if (choice == PromptResult.Positive)
                             {
                                 BeginInitializePlayGames();
                             }
@@ -552,9 +551,9 @@ public class GameController : MonoBehaviour
                 if (result == SocialApiState.Failed)
                 {
                     SocialConnectError("Facebook",
-                        delegate (PromptResult result2)
+                        delegate (PromptResult choice)
                         {
-                            if (result2 == PromptResult.Positive)
+                            if (choice == PromptResult.Positive)
                             {
                                 BeginInitializeFacebook();
                             }
@@ -584,7 +583,7 @@ public class GameController : MonoBehaviour
                         case PromptResult.Positive:
                             PushMenu(ThrobberOverlay);
                             GlobalData.PlayGamesLogout(
-                                delegate (SaveDataManager.OperationResult r2, SaveData d)
+                                delegate (SaveDataManager.OperationResult logoutResult, SaveData d)
                                 {
                                     PopMenu();
                                 });
@@ -602,7 +601,7 @@ public class GameController : MonoBehaviour
                         case PromptResult.Positive:
                             PushMenu(ThrobberOverlay);
                             GlobalData.FacebookLogout(
-                                delegate (SaveDataManager.OperationResult r2, SaveData d)
+                                delegate (SaveDataManager.OperationResult logoutResult, SaveData d)
                                 {
                                     PopMenu();
                                     ActualPlayLogin();
@@ -650,7 +649,7 @@ public class GameController : MonoBehaviour
                         case PromptResult.Positive:
                             PushMenu(ThrobberOverlay);
                             GlobalData.FacebookLogout(
-                                delegate (SaveDataManager.OperationResult r2, SaveData d)
+                                delegate (SaveDataManager.OperationResult logoutResult, SaveData d)
                                 {
                                     PopMenu();
                                 });
@@ -668,7 +667,7 @@ public class GameController : MonoBehaviour
                         case PromptResult.Positive:
                             PushMenu(ThrobberOverlay);
                             GlobalData.PlayGamesLogout(
-                                delegate (SaveDataManager.OperationResult r2, SaveData d)
+                                delegate (SaveDataManager.OperationResult logoutResult, SaveData d)
                                 {
                                     PopMenu();
                                     ActualFacebookLogin();
@@ -718,9 +717,9 @@ public class GameController : MonoBehaviour
                 if (result == SaveDataManager.OperationResult.Failed)
                 {
                     LoadErrorPrompt(
-                        delegate (PromptResult result2)
+                        delegate (PromptResult choice)
                         {
-                            switch (result2)
+                            switch (choice)
                             {
                                 case PromptResult.Positive:
                                     GlobalData.ForgetSaveData();
@@ -986,7 +985,7 @@ public class GameController : MonoBehaviour
                     "Ok"),
                 null,
                 null,
-                delegate (PromptResult result2)
+                delegate (PromptResult choice)
                 {
                 });
             return;
@@ -1015,7 +1014,7 @@ public class GameController : MonoBehaviour
                             "Ok"),
                         null,
                         null,
-                        delegate (PromptResult result2)
+                        delegate (PromptResult choice)
                         {
                             // Re-enters with TooManyAdsMessageShown now true, so this branch is
                             // skipped and the undo goes ahead without spending an ad.
@@ -1037,16 +1036,16 @@ public class GameController : MonoBehaviour
                     GlobalData.GetTranslatedString(
                         "error.undoLimitAd.cancel",
                         "Cancel"),
-                    delegate (PromptResult result2)
+                    delegate (PromptResult choice)
                     {
-                        switch (result2)
+                        switch (choice)
                         {
                             case PromptResult.Positive:
-                                VideoAddPopup(
+                                VideoAdPopup(
                                     "rewardedVideo",
-                                    result3 =>
+                                    adResult =>
                                     {
-                                        if (result3 == ShowState.Finished)
+                                        if (adResult == ShowState.Finished)
                                         {
                                             AddExtraUndoTime();
                                         }
@@ -1089,11 +1088,11 @@ public class GameController : MonoBehaviour
         BroadcastToAll("AfterUndo");
     }
 
-    public void VideoAddPopup(string zoneId, Action<ShowState> callback)
+    public void VideoAdPopup(string zoneId, Action<ShowState> callback)
     {
         GameObject o = Instantiate(VideoAdPopupPrefab);
-        ShowVideoAdPopup promptInfo = o.GetComponent<ShowVideoAdPopup>();
-        promptInfo.ShowAd(zoneId, callback);
+        ShowVideoAdPopup popup = o.GetComponent<ShowVideoAdPopup>();
+        popup.ShowAd(zoneId, callback);
     }
 
     public void FadeToMenuNext()
@@ -1225,7 +1224,7 @@ public class GameController : MonoBehaviour
         game.CheckCompletionProgress();
 
         saveData.Save(
-            delegate (SaveDataManager.OperationResult result2)
+            delegate (SaveDataManager.OperationResult result)
             {
                 EndDelaySceneChange();
             });
@@ -1380,14 +1379,14 @@ public class GameController : MonoBehaviour
 
     public void PopMenu()
     {
-        PopMenu2();
+        PopTopMenu();
     }
 
     /// <summary>
     /// Returns the removed menu, or null when the stack was empty. When the last menu closes, the
     /// game resumes and the HUD returns. Otherwise focus moves to the menu now on top.
     /// </summary>
-    public GameObject PopMenu2()
+    public GameObject PopTopMenu()
     {
         GameObject result = null;
         if (menus.Count > 0)
@@ -1459,10 +1458,10 @@ public class GameController : MonoBehaviour
 
     public bool HasEndStar { get; internal set; }
 
-    internal bool IsTopMenu(GameObject pausedOverlay)
+    internal bool IsTopMenu(GameObject menu)
     {
         // Peek is the top of the stack, the menu pushed last.
-        return menus.Count > 0 && menus.Peek() == pausedOverlay;
+        return menus.Count > 0 && menus.Peek() == menu;
     }
 
     public enum SocialApiState
@@ -1730,14 +1729,14 @@ public class GameController : MonoBehaviour
                             else if (playGamesState == SocialApiState.Online)
                             {
                                 SaveDataManager.GetPlayManager().LoadSave(
-                                    (r2, d2) =>
+                                    (playResult, playData) =>
                                     {
-                                        LoadWebSaveData(d, d2, (r3, d3) => SaveLoaded(r3, d3, callback));
+                                        LoadWebSaveData(d, playData, (mergeResult, mergedData) => SaveLoaded(mergeResult, mergedData, callback));
                                     });
                             }
                             else if (facebookState == SocialApiState.Online)
                             {
-                                LoadWebSaveData(d, new SaveData(true), (r3, d3) => SaveLoaded(r3, d3, callback));
+                                LoadWebSaveData(d, new SaveData(true), (mergeResult, mergedData) => SaveLoaded(mergeResult, mergedData, callback));
                             }
                             else
                             {
@@ -1753,9 +1752,9 @@ public class GameController : MonoBehaviour
         /// offline. NothingToLoad yields a fresh save. Other failures also install a fresh save,
         /// but still report the original result.
         /// </summary>
-        private void SaveLoaded(SaveDataManager.OperationResult r3, SaveData d3, Action<SaveDataManager.OperationResult, SaveData> callback)
+        private void SaveLoaded(SaveDataManager.OperationResult result, SaveData data, Action<SaveDataManager.OperationResult, SaveData> callback)
         {
-            if (r3 == SaveDataManager.OperationResult.Cancel)
+            if (result == SaveDataManager.OperationResult.Cancel)
             {
                 Debug.Log("Load canceled");
                 if (facebookState == SocialApiState.Online)
@@ -1773,7 +1772,7 @@ public class GameController : MonoBehaviour
                                 PendingAsyncOperations.Enqueue(
                                     new Action(delegate
                                     {
-                                        callback(r3, d3);
+                                        callback(result, data);
                                     }));
                             }
                         });
@@ -1794,14 +1793,14 @@ public class GameController : MonoBehaviour
                                 PendingAsyncOperations.Enqueue(
                                     new Action(delegate
                                     {
-                                        callback(r3, d3);
+                                        callback(result, data);
                                     }));
                             }
                         });
                     return;
                 }
             }
-            else if (r3 == SaveDataManager.OperationResult.NothingToLoad)
+            else if (result == SaveDataManager.OperationResult.NothingToLoad)
             {
                 Debug.Log("Nothing to load");
                 SaveData fresh = new SaveData(true);
@@ -1815,7 +1814,7 @@ public class GameController : MonoBehaviour
 
                 return;
             }
-            else if (r3 != SaveDataManager.OperationResult.Succeeded)
+            else if (result != SaveDataManager.OperationResult.Succeeded)
             {
                 Debug.Log("Load failed");
                 saveData = new SaveData(true);
@@ -1823,13 +1822,13 @@ public class GameController : MonoBehaviour
             else
             {
                 Debug.Log("Load successful");
-                saveData = d3;
+                saveData = data;
             }
             PendingAsyncOperations.Enqueue(
                 new Action(
                     delegate
                     {
-                        callback(r3, d3);
+                        callback(result, data);
                     }));
         }
 
@@ -1874,7 +1873,7 @@ public class GameController : MonoBehaviour
                         Debug.Log("Data match, merging");
                         localData.MergeWith(playData);
                         localData.Save(
-                            (r2) =>
+                            (saveResult) =>
                             {
                                 callback(SaveDataManager.OperationResult.Succeeded, localData);
                             });
@@ -1921,7 +1920,7 @@ public class GameController : MonoBehaviour
                         case PromptResult.Positive:
                             local.MergeWith(cloud);
                             local.Save(
-                                (r2) =>
+                                (saveResult) =>
                                 {
                                     callback(SaveDataManager.OperationResult.Succeeded, local);
                                 });
@@ -1929,7 +1928,7 @@ public class GameController : MonoBehaviour
 
                         case PromptResult.Negative:
                             cloud.Save(
-                                (r2) =>
+                                (saveResult) =>
                                 {
                                     callback(SaveDataManager.OperationResult.Succeeded, cloud);
                                 });
@@ -1971,7 +1970,7 @@ public class GameController : MonoBehaviour
                         case PromptResult.Positive:
                         case PromptResult.Negative:
                             cloud.Save(
-                                (r2) =>
+                                (saveResult) =>
                                 {
                                     callback(SaveDataManager.OperationResult.Succeeded, cloud);
                                 });
@@ -2003,9 +2002,9 @@ public class GameController : MonoBehaviour
 
             if (Settings.SocialApiChoice == 1)
             {
-                PlayGamesLogin(b =>
+                PlayGamesLogin(result =>
                     {
-                        if (b != SaveDataManager.OperationResult.Succeeded)
+                        if (result != SaveDataManager.OperationResult.Succeeded)
                         {
                             playGamesState = SocialApiState.Failed;
                         }
@@ -2125,9 +2124,9 @@ public class GameController : MonoBehaviour
                         if (Settings.SocialApiChoice == 2)
                         {
                             Debug.Log("FB is the active choice, logging in");
-                            FacebookLogin(b =>
+                            FacebookLogin(result =>
                             {
-                                if (b == 1)
+                                if (result == 1)
                                 {
                                     facebookState = SocialApiState.Failed;
                                 }
@@ -2187,41 +2186,41 @@ public class GameController : MonoBehaviour
                     }
 
                     FacebookErrorMessage = result.Error;
-                    int r;
+                    int code;
                     if (result.Cancelled)
                     {
                         Debug.Log("Facebook login cancelled");
                         facebookState = SocialApiState.Offline;
-                        r = 2;
+                        code = 2;
                     }
                     else if (!string.IsNullOrEmpty(result.Error))
                     {
                         Debug.LogFormat("FB login error: {0}", result.Error);
                         facebookState = SocialApiState.Offline;
-                        r = 1;
+                        code = 1;
                     }
                     else
                     {
                         Debug.Log("FB login success");
                         facebookState = SocialApiState.Online;
-                        r = 0;
+                        code = 0;
                     }
 
-                    if (r != 0)
+                    if (code != 0)
                     {
-                        callback(r);
+                        callback(code);
                         return;
                     }
 
                     LoadSave(
-                        delegate (SaveDataManager.OperationResult result2, SaveData data)
+                        delegate (SaveDataManager.OperationResult loadResult, SaveData data)
                         {
-                            Debug.LogFormat("Save data load returned {0}", result2);
-                            if (result2 == SaveDataManager.OperationResult.Succeeded && facebookState == SocialApiState.Online)
+                            Debug.LogFormat("Save data load returned {0}", loadResult);
+                            if (loadResult == SaveDataManager.OperationResult.Succeeded && facebookState == SocialApiState.Online)
                             {
                                 Settings.SocialApiChoice = 2;
                             }
-                            callback(result2 == SaveDataManager.OperationResult.Succeeded ? 0 : 1);
+                            callback(loadResult == SaveDataManager.OperationResult.Succeeded ? 0 : 1);
                         });
                 });
         }
