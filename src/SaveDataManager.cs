@@ -132,8 +132,8 @@ public class SaveData {
 			if (!string.IsNullOrEmpty(fbId) || !string.IsNullOrEmpty(gpId)) {
 				GameController.PendingAsyncOperations.Enqueue(() => {
 					WebSaveApi api = new WebSaveApi();
-					api.UpdateSaveData(fbId, gpId, this, error2 => {
-						callback(error2);
+					api.UpdateSaveData(fbId, gpId, this, uploadResult => {
+						callback(uploadResult);
 					});
 				});
 			} else {
@@ -405,8 +405,7 @@ public class SaveData {
 	/// </summary>
 	internal void GiveAchievement (string achievement) {
 		if (!Achievements.Any(a => a.name == achievement)) {
-			var ach = new Achievement { name = achievement };
-			Achievements.Add(ach);
+			Achievements.Add(new Achievement { name = achievement });
 			GameController._instance.QueueAchievementPopup(achievement);
 		}
 	}
@@ -480,11 +479,11 @@ public abstract class SaveDataManager {
 			}
 
 			// i is incremented here, so the recursive call carries on with the next entry.
-			var data = list[i++];
-			LoadSaveData(data.Filename, (result, data2) => {
+			var metadata = list[i++];
+			LoadSaveData(metadata.Filename, (result, data) => {
 				// on success merge in save data
 				if (result == OperationResult.Succeeded) {
-					var otherSave = ParseSaveData(data2);
+					var otherSave = ParseSaveData(data);
 					if (otherSave != null) {
 						save.MergeWith(otherSave);
 						mergedSnapshots++;
@@ -513,12 +512,12 @@ public abstract class SaveDataManager {
 					return;
 				}
 
-				saveClient.ReadBinaryData(metadata, (status2, data) => {
-					if (status2 == SavedGameRequestStatus.Success) {
+				saveClient.ReadBinaryData(metadata, (readStatus, data) => {
+					if (readStatus == SavedGameRequestStatus.Success) {
 						Debug.Log("LoadSaveData PlayGamesPlatform success");
 						callback(OperationResult.Succeeded, data);
 					} else {
-						Debug.Log("ReadBinaryData PlayGamesPlatform error " + status2);
+						Debug.Log("ReadBinaryData PlayGamesPlatform error " + readStatus);
 						callback(OperationResult.Failed, null);
 					}
 				});

@@ -86,83 +86,76 @@ public class WebSaveApi
 				var details = jsonObject ["details"].AsObject;
 				var save = new SaveData ();
 
-				JSONNode temp = null;
-				if (details.TryGetValue ("fbId", out temp) && temp.Value != "null")
-						save.facebookId = temp.Value;
+				JSONNode field;
+				if (details.TryGetValue ("fbId", out field) && field.Value != "null")
+						save.facebookId = field.Value;
 
-				temp = null;
-				if (details.TryGetValue ("playId", out temp) && temp.Value != "null")
-						save.googlePlayId = temp.Value;
+				if (details.TryGetValue ("playId", out field) && field.Value != "null")
+						save.googlePlayId = field.Value;
 
-				temp = null;
-				if (details.TryGetValue ("lastPlayedLevel", out temp) && temp.Value != "null")
-						save.lastPlayedLevel = temp.Value;
+				if (details.TryGetValue ("lastPlayedLevel", out field) && field.Value != "null")
+						save.lastPlayedLevel = field.Value;
 
-				temp = null;
-				if (details.TryGetValue ("extraTimeLimit", out temp) && temp.Value != "null") {
+				if (details.TryGetValue ("extraTimeLimit", out field) && field.Value != "null") {
 						long extraTime;
 
-						if (!long.TryParse (temp.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out extraTime))
+						if (!long.TryParse (field.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out extraTime))
 								extraTime = 0;
 
 						save.extraTimeLimit = DateTime.FromBinary (extraTime);
 				}
 
-				temp = null;
-				if (details.TryGetValue ("playTime", out temp) && temp.Value != "null")
-						save.playTime = double.Parse (temp.Value, CultureInfo.InvariantCulture);
+				if (details.TryGetValue ("playTime", out field) && field.Value != "null")
+						save.playTime = double.Parse (field.Value, CultureInfo.InvariantCulture);
 
-				temp = null;
-				if (details.TryGetValue ("levels", out temp) && temp.Value != "null") {
-						var levels = temp.AsArray;
+				if (details.TryGetValue ("levels", out field) && field.Value != "null") {
+						var levels = field.AsArray;
 
 						foreach (var level in levels) {
 								var levelObject = level.AsObject;
 								var levelInfo = new SaveData.LevelData ();
 
-								if (levelObject.TryGetValue ("levelId", out temp) && temp.Value != "null")
-										levelInfo.levelName = temp.Value;
+								if (levelObject.TryGetValue ("levelId", out field) && field.Value != "null")
+										levelInfo.levelName = field.Value;
 								
-								if (levelObject.TryGetValue ("hasGoldStar", out temp) && temp.Value != "null")
-										levelInfo.hasGoldStar = temp.AsBool;
+								if (levelObject.TryGetValue ("hasGoldStar", out field) && field.Value != "null")
+										levelInfo.hasGoldStar = field.AsBool;
 
-								if (levelObject.TryGetValue ("score", out temp) && temp.Value != "null")
-										levelInfo.bestScore = temp.AsInt;
+								if (levelObject.TryGetValue ("score", out field) && field.Value != "null")
+										levelInfo.bestScore = field.AsInt;
 
-								if (levelObject.TryGetValue ("stars", out temp) && temp.Value != "null")
-										levelInfo.stars = temp.AsInt;
+								if (levelObject.TryGetValue ("stars", out field) && field.Value != "null")
+										levelInfo.stars = field.AsInt;
 
-								if (levelObject.TryGetValue ("starsGold", out temp) && temp.Value != "null")
-										levelInfo.starsGold = temp.AsInt;
+								if (levelObject.TryGetValue ("starsGold", out field) && field.Value != "null")
+										levelInfo.starsGold = field.AsInt;
 
-								if (levelObject.TryGetValue ("changeCount", out temp) && temp.Value != "null")
-										levelInfo.changeCount = levelInfo.changeCountWeb = temp.AsInt;
+								if (levelObject.TryGetValue ("changeCount", out field) && field.Value != "null")
+										levelInfo.changeCount = levelInfo.changeCountWeb = field.AsInt;
 
 								save.Levels.Add (levelInfo);
 						}
 				}
 
-				temp = null;
-				if (details.TryGetValue ("stats", out temp) && temp.Value != "null") {
-						var stats = temp.AsArray;
+				if (details.TryGetValue ("stats", out field) && field.Value != "null") {
+						var stats = field.AsArray;
 
 						foreach (var statistic in stats) {
 								var statObject = statistic.AsObject;
 								var statInfo = new SaveData.Statistic ();
 
-								if (statObject.TryGetValue ("name", out temp) && temp.Value != "null")
-										statInfo.name = temp.Value;
+								if (statObject.TryGetValue ("name", out field) && field.Value != "null")
+										statInfo.name = field.Value;
 
-								if (statObject.TryGetValue ("count", out temp) && temp.Value != "null")
-										statInfo.count = statInfo.countWeb = temp.AsInt;
+								if (statObject.TryGetValue ("count", out field) && field.Value != "null")
+										statInfo.count = statInfo.countWeb = field.AsInt;
 
 								save.Statistics.Add (statInfo);
 						}
 				}
 
-				temp = null;
-				if (details.TryGetValue ("achievements", out temp) && temp.Value != "null") {
-						var achieves = temp.AsArray;
+				if (details.TryGetValue ("achievements", out field) && field.Value != "null") {
+						var achieves = field.AsArray;
 
 						foreach (var achievement in achieves) {
 								var achvObject = achievement.AsObject;
@@ -307,13 +300,13 @@ public class WebSaveApi
 				string result = w.text;
 
 				// Parse JSON
-				JSONNode jsonObject2 = JSON.Parse (result);
+				JSONNode responseObject = JSON.Parse (result);
 		
-				int status = jsonObject2 ["status"].AsInt;
+				int status = responseObject ["status"].AsInt;
 		
 				if (status < 0) {
-						Debug.LogWarningFormat ("Error saving data: {0}", jsonObject2 ["errorMessage"].Value);
-						lastError = jsonObject2 ["errorMessage"].Value;
+						Debug.LogWarningFormat ("Error saving data: {0}", responseObject ["errorMessage"].Value);
+						lastError = responseObject ["errorMessage"].Value;
 						callback (SaveDataManager.OperationResult.Failed);
 						yield break;
 				}
