@@ -146,8 +146,8 @@ public class AchievementManager
         void RealGive(string achievementUrl)
         {
             // The Graph API expects the achievement URL under the "achievement" parameter.
-            var achievementHistory = new Dictionary<string, string>() { { "achievement", achievementUrl } };
-            FB.API("/me/achievements", HttpMethod.POST, AchievementCallback, achievementHistory);
+            var parameters = new Dictionary<string, string>() { { "achievement", achievementUrl } };
+            FB.API("/me/achievements", HttpMethod.POST, AchievementCallback, parameters);
         }
 
         /// <summary>

@@ -31,10 +31,10 @@ public class Bouncy : MonoBehaviour
 
         // Facing angle = angleOffset plus the z rotation. Example: offset 90 and rotation 0 give
         // facing (0,1), so the test vector is (0,-1).
-        float aor = angleOffset * Mathf.Deg2Rad;
-        float ca = transform.localRotation.eulerAngles.z * Mathf.Deg2Rad;
-        float cos = Mathf.Cos(aor + ca);
-        float sin = Mathf.Sin(aor + ca);
+        float offsetRadians = angleOffset * Mathf.Deg2Rad;
+        float rotationRadians = transform.localRotation.eulerAngles.z * Mathf.Deg2Rad;
+        float cos = Mathf.Cos(offsetRadians + rotationRadians);
+        float sin = Mathf.Sin(offsetRadians + rotationRadians);
         Vector2 normalized = -new Vector2(cos, sin);
         // 'hit' is only true if ball velocity is going into the wall
         var dot = Vector2.Dot(collision.relativeVelocity, normalized);
@@ -60,10 +60,10 @@ public class Bouncy : MonoBehaviour
 
     void OnDrawGizmos()
     {
-        float aor = angleOffset * Mathf.Deg2Rad;
-        float ca = transform.localRotation.eulerAngles.z * Mathf.Deg2Rad;
-        float cos = Mathf.Cos(aor + ca);
-        float sin = Mathf.Sin(aor + ca);
+        float offsetRadians = angleOffset * Mathf.Deg2Rad;
+        float rotationRadians = transform.localRotation.eulerAngles.z * Mathf.Deg2Rad;
+        float cos = Mathf.Cos(offsetRadians + rotationRadians);
+        float sin = Mathf.Sin(offsetRadians + rotationRadians);
         Vector2 normalized = new Vector2(cos, sin);
 
         var oldColor = Gizmos.color;

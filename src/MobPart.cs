@@ -73,8 +73,8 @@ public class MobPart : MonoBehaviour {
 
 	private bool ReturnRotation()
 	{
-		Vector3 startEulerRotation = transform.localRotation.eulerAngles;
-		var direction = startRotation - startEulerRotation;
+		Vector3 currentEulerRotation = transform.localRotation.eulerAngles;
+		var direction = startRotation - currentEulerRotation;
 		var dirVector = direction / maxRotateSpeed;
         
 		bool changedDir = false;
