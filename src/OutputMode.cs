@@ -12,10 +12,7 @@ public class OutputMode : MonoBehaviour {
         // Materials are shared among renderers; each one is set only once.
         foreach (var mat in FindObjectsOfType<Renderer>().SelectMany(r => r.sharedMaterials))
         {
-            if (existingMaterials.Contains(mat))
-            {
-            }
-            else
+            if (!existingMaterials.Contains(mat))
             {
                 existingMaterials.Add(mat);
 			    if(lightSource != null) {

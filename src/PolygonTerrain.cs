@@ -460,7 +460,7 @@ public partial class PolygonTerrain : MonoBehaviour {
     /// </summary>
     public void MoveToCentroid() {
       Vector2 centroid = Vertices.Aggregate(Vector2.zero, (current, v) => current + v.Position);
-      centroid /= (float)VertexCount;
+      centroid /= VertexCount;
       foreach (PolygonVertex vertex in Vertices) {
         vertex.Position -= centroid;
       }

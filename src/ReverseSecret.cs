@@ -27,8 +27,7 @@ public class ReverseSecret : RevealSecret {
 				c.isTrigger = false;
 			}
 		} else {
-			if (!closed)
-				targetAlpha = 0;
+			targetAlpha = 0;
 		}
 	}
 

@@ -104,9 +104,8 @@ public class SelectOnClick : MonoBehaviour {
 
         // The touch area grows on dense screens: it stays at 1x up to 96 dpi and doubles from 300
         // dpi. For example, 198 dpi gives 1.5x.
-        var multiplier = 1f + 1 * Mathf.Clamp01((Screen.dpi - 96) / (300f - 96));
-        var within = distance <= radiusPixels * multiplier;
-        return within;
+        var multiplier = 1f + Mathf.Clamp01((Screen.dpi - 96) / (300f - 96));
+        return distance <= radiusPixels * multiplier;
     }
 
     public void DoTouch() {

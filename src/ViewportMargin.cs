@@ -28,7 +28,6 @@ public class ViewportMargin : MonoBehaviour
         // Edges is a struct, so scaling this copy leaves the serialized margins unchanged between
         // frames.
         var _edge = edges;
-        _edge = edges;
         // Margins are in canvas units: scaleFactor 1.5 turns Left 20 into 30 pixels.
         _edge.Left *= referenceCanvas.scaleFactor;
         _edge.Top *= referenceCanvas.scaleFactor;
@@ -40,8 +39,8 @@ public class ViewportMargin : MonoBehaviour
         var rect = new Rect(
             _edge.Left,
             _edge.Bottom,
-            (float)referenceCam.pixelWidth - _edge.Left - _edge.Right,
-            (float)referenceCam.pixelHeight - _edge.Top - _edge.Bottom
+            referenceCam.pixelWidth - _edge.Left - _edge.Right,
+            referenceCam.pixelHeight - _edge.Top - _edge.Bottom
             );
 
         if (!Mathf.Approximately(current.x, rect.x) ||
