@@ -13,17 +13,16 @@ public class CanUndo : MonoBehaviour
 
     void Update()
     {
-        var _instance = GameController._instance;
+        var controller = GameController._instance;
         // Undo stays enabled at zero charges while extra charges can still be obtained.
-        undoButton.interactable = _instance.CanUndo && (_instance.AvailableUndos > 0 || _instance.CanObtainExtraCharges);
+        undoButton.interactable = controller.CanUndo && (controller.AvailableUndos > 0 || controller.CanObtainExtraCharges);
 
         var sb = new StringBuilder();
 
         if (chargesAvilable != null)
         {
-            string format;
-            format = GameController.GetTranslatedString("menu.pause.chargesUsed", "{0}/{1} remaining for this level");
-            sb.AppendFormat(format, Mathf.Max(0, _instance.AvailableUndos), GameController._instance.MaxChargesPerLevelEffective); sb.AppendLine();
+            string format = GameController.GetTranslatedString("menu.pause.chargesUsed", "{0}/{1} remaining for this level");
+            sb.AppendFormat(format, Mathf.Max(0, controller.AvailableUndos), GameController._instance.MaxChargesPerLevelEffective); sb.AppendLine();
             float extraCharges = GameController.GlobalData.RemainingExtraTime;
             if (extraCharges > 0)
             {
@@ -35,12 +34,12 @@ public class CanUndo : MonoBehaviour
                 format = GameController.GetTranslatedString("menu.pause.chargeTime", "{0:00}:{1:00} remaining with extra charges");
                 sb.AppendFormat(format, minutes, seconds);
             }
-            else if (GameController._instance.MaxChargesPerLevelEffective < 10)
+            else if (GameController._instance.MaxChargesPerLevelEffective < GameController.MaxChargesPerLevelExtra)
             {
                 format = GameController.GetTranslatedString("menu.pause.chargeExtraAvailable", "Extra charges available!");
                 sb.Append(format);
             }
-            else if (GameController.GlobalData.SaveDataCached.watchedAdTimes.Count >= 20)
+            else if (GameController.GlobalData.SaveDataCached.watchedAdTimes.Count >= GameController.DailyAdsLimit)
             {
                 format = GameController.GetTranslatedString("menu.pause.tooManyAds", "Too Many Ads! Undos unlocked until further notice.");
                 sb.Append(format);
@@ -52,7 +51,7 @@ public class CanUndo : MonoBehaviour
         {
             // Clamped at 0 so a negative count is never shown when more charges are used than the
             // current limit.
-            int shortChargesAvailable = Mathf.Max(0, _instance.MaxChargesPerLevelEffective - _instance.ChargesUsed);
+            int shortChargesAvailable = Mathf.Max(0, controller.MaxChargesPerLevelEffective - controller.ChargesUsed);
             shortCharges.text = string.Format("{0}", shortChargesAvailable);
             // Dimmed to half opacity whenever undo is unavailable.
             if (undoButton.interactable)

@@ -14,7 +14,7 @@ public class MusicManager : MonoBehaviour {
     /// Static so the history carries over scenes; it holds index+1 so the zeroed array means
     /// "empty" and not track 0.
     /// </summary>
-    private static readonly int[] RecentTracks = new int[3];
+    private static readonly int[] RecentTracks = new int[MaxRecentTracks];
 
     private const int MaxRecentTracks = 3;
 
