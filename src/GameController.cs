@@ -1265,7 +1265,6 @@ public class GameController : MonoBehaviour
     readonly object sceneLock = new object();
     int delaySceneChangeLevel = 0;
     bool sceneChangeDelayed = false;
-    bool needChangeLevel;
 
     /// <summary>
     /// Pairs with BeginDelaySceneChange. When the count drops to zero, the throbber hides and any
